@@ -1,0 +1,12 @@
+namespace FenveTro.Game.Cards.Glitches;
+
+/// <summary>
+/// Adds the Corrupt modifier through the permanent instruction-modifying base.
+/// </summary>
+public record Bitflip : ModifyInstructionPermanently, IEquatable<Bitflip>
+{
+	public Bitflip()
+		: base(EModifierId.Corrupt, ECard.Bitflip) { }
+
+	protected override Type EqualityContract => typeof(Bitflip);
+}

@@ -1,0 +1,27 @@
+using FenveTro.Game.Board;
+using FenveTro.Game.Data;
+using FenveTro.Game.Execution.Results;
+using FenveTro.Game.GameState;
+using FenveTro.Game.Intents;
+using FenveTro.Game.Modifiers;
+
+
+namespace FenveTro.Game.Cards.Glitches;
+
+public record HeatWave : GlitchCard, IEquatable<HeatWave>
+{
+	public HeatWave()
+		: base(ECard.HeatWave) { }
+
+	protected override Type EqualityContract => typeof(HeatWave);
+
+	public override void CreateIntents(Cell avatarCell, CoreLoop coreLoop, Guid requestId, List<Intent> intents, List<Result> results)
+	{
+		// The modifier goes on the robot rather than a cell, so avatarCell is not used. The
+		// duration matches the tooltip's HeatWaveModifier.
+		intents.Add(new ModifyRobot(EModifierId.HeatWave, EModifierDuration.Temporary));
+	}
+
+	public override string ToolTip => $"Energy consumption temporarily increased.";
+	public override Modifier[] TooltipModifiers => [ new HeatWaveModifier(EModifierDuration.Temporary) ];
+}

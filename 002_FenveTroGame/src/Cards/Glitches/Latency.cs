@@ -1,0 +1,12 @@
+namespace FenveTro.Game.Cards.Glitches;
+
+/// <summary>
+/// Adds the Throttled modifier through the permanent instruction-modifying base.
+/// </summary>
+public record Latency : ModifyInstructionPermanently, IEquatable<Latency>
+{
+	public Latency()
+		: base(EModifierId.Throttled, ECard.Latency) { }
+
+	protected override Type EqualityContract => typeof(Latency);
+}

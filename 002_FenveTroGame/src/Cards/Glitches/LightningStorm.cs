@@ -1,0 +1,12 @@
+namespace FenveTro.Game.Cards.Glitches;
+
+/// <summary>
+/// Adds the Unreliable modifier through the temporary instruction-modifying base.
+/// </summary>
+public record LightningStorm : ModifyInstructionsTemporarily, IEquatable<LightningStorm>
+{
+	public LightningStorm()
+		: base(EModifierId.Unreliable, ECard.LightningStorm) { }
+
+	protected override Type EqualityContract => typeof(LightningStorm);
+}

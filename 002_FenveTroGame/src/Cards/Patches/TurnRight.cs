@@ -1,0 +1,25 @@
+using FenveTro.Game.Board;
+using FenveTro.Game.Data;
+using FenveTro.Game.Execution.Results;
+using FenveTro.Game.GameState;
+using FenveTro.Game.Intents;
+using FenveTro.Game.Pois;
+
+
+namespace FenveTro.Game.Cards.Patches;
+
+public record TurnRight : PatchCard, IEquatable<TurnRight>
+{
+	public TurnRight()
+		: base(ECard.TurnRight, Balancing.Instance.TurnRightCost, Balancing.Instance.CardPlayEnergyCost, ERarity.Common) { }
+
+	protected override void CreateIntents(Cell avatarCell, Avatar avatar, CoreLoop coreLoop, Guid requestId, List<Intent> intents, List<Result> results)
+	{
+		// The -1 step is one 60-degree turn clockwise, as the tooltip says; TurnLeft uses +1, so
+		// the two must keep opposite signs.
+		intents.Add(new Turn(avatarCell, -1));
+	}
+
+	protected override Type EqualityContract => typeof(TurnRight);
+	public override string ToolTip => $"Change the orientation by 60 degrees clockwise";
+}
