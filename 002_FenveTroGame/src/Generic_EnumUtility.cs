@@ -63,6 +63,10 @@
       Left,
       BottomLeft,
       BottomRight,
+      /// <summary>
+      /// The number of directions, not a direction itself.
+      /// </summary>
+      Max,
     }
     public enum ERobotType
     {

@@ -79,7 +79,7 @@ namespace FenveTro.Game.Board
                 for (int j = -numberRings - 1; j <= numberRings + 1; j++)
                 {
                     Hex index = new(i, j);
-                    if (index.Distance(new Hex()) != numberRings + 1)
+                    if (Hex.Distance(index, new Hex()) != numberRings + 1)
                         continue;
 
                     // This ring at distance numberRings + 1 goes into cells but not
@@ -132,7 +132,7 @@ namespace FenveTro.Game.Board
                     if (c.Poi != null)
                         return false;
 
-                    for (var d = EDirection.Right; d <= EDirection.Up; d++)
+                    for (var d = EDirection.Right; d <= EDirection.BottomRight; d++)
                     {
                         var neighbour = c.Hex.GetNeighbour(d);
                         var idx = cells.FindIndex(n => n.Hex == neighbour);
@@ -226,7 +226,7 @@ namespace FenveTro.Game.Board
                     }
 
                     var hex = cell.Hex;
-                    for (var d = EDirection.Right; d <= EDirection.Up; d++)
+                    for (var d = EDirection.Right; d <= EDirection.BottomRight; d++)
                     {
                         var neighbour = hex.GetNeighbour(d);
                         var c = cells.FirstOrDefault(c => c.Hex == neighbour);
@@ -359,7 +359,7 @@ namespace FenveTro.Game.Board
                         break;
 
                     var hex = cell.Hex;
-                    for (var d = EDirection.Right; d <= EDirection.Up; d++)
+                    for (var d = EDirection.Right; d <= EDirection.BottomRight; d++)
                     {
                         if (random.NextSingle() < spread)
                             continue;
@@ -416,7 +416,7 @@ namespace FenveTro.Game.Board
             while (queue.TryDequeue(out var cell))
             {
                 var hex = cell.Hex;
-                for (var d = EDirection.Right; d <= EDirection.Up; d++)
+                for (var d = EDirection.Right; d <= EDirection.BottomRight; d++)
                 {
                     var neighbourHex = hex.GetNeighbour(d);
                     var neighbour = cells.FirstOrDefault(c => c.Hex == neighbourHex);
@@ -443,7 +443,7 @@ namespace FenveTro.Game.Board
                     // POIs block movement, so a POI counts as reached when a reachable cell
                     // borders it.
                     var hex = poiCell.Hex;
-                    for (var d = EDirection.Right; d <= EDirection.Up; d++)
+                    for (var d = EDirection.Right; d <= EDirection.BottomRight; d++)
                     {
                         var neighbourHex = hex.GetNeighbour(d);
                         var neighbour = cells.FirstOrDefault(c => c.Hex == neighbourHex);
@@ -476,7 +476,7 @@ namespace FenveTro.Game.Board
 
             while (queue.TryDequeue(out var currentHex))
             {
-                for (var d = EDirection.Right; d <= EDirection.Up; d++)
+                for (var d = EDirection.Right; d <= EDirection.BottomRight; d++)
                 {
                     var neighbourHex = currentHex.GetNeighbour(d);
                     var neighbour = cells.FirstOrDefault(c => c.Hex == neighbourHex);

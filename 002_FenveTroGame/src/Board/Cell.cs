@@ -20,7 +20,7 @@ public record Cell(Hex Hex) : Entity
         return $"Hex={Hex}, {Type}, Poi={Poi}" + base.ToString();
     }
 
-    public override Cell DeepClone() => new(this);
+    public Cell DeepClone() => new(this);
 
     public Cell(Cell clone)
         : base(clone)

@@ -23,9 +23,9 @@ public class AvailableCards
     
     public Card Create(ECard card)
     {
-        // Throws KeyNotFoundException for an unregistered card, and each call returns a deep clone
-        // so the stored template stays untouched.
-        return Cards[card].DeepClone();
+        // Throws KeyNotFoundException for an unregistered card. Each call makes a new card of the
+        // template's type, so the stored template stays untouched and every card has its own CardId.
+        return (Card)Activator.CreateInstance(Cards[card].GetType())!;
     }
     
     public Dictionary<ECard, Card> Cards { get; } = new();

@@ -35,7 +35,7 @@ public class Interact(Cell cell, Card card, EDirection direction) : Intent {
                 if (amount <= 0) {
                     results.Add(new InvalidInstructionResult(requestId, EInvalidReason.NoAmount, card, cell));
                 } else {
-                    newIntents.Add(new PickUp(target, crate, amount));
+                    newIntents.Add(new PickUp(target, crate, amount, 0));
                 }
             // Delivering to a shed
             } else if (target.Poi is Shed shed) {
@@ -66,7 +66,7 @@ public class Interact(Cell cell, Card card, EDirection direction) : Intent {
                 newIntents.Add(new DonkeyIntent(card, target, 0));
             // Toggling a tower
             } else if (target.Poi is Tower tower) {
-                newIntents.Add(new TowerIntent(target, tower, false));
+                newIntents.Add(new TowerIntent(target, tower, false, 0));
                 results.Add(new PoiResult(requestId, new(coreLoop.Board), tower, target.Hex));
             } else {
                 results.Add(new InvalidInstructionResult(requestId, EInvalidReason.NoTarget, card, cell));

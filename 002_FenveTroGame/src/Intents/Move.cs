@@ -91,9 +91,8 @@ namespace FenveTro.Game.Intents
 
                 switch (modifier.Id)
                 {
-                    case EModifierId.Slippery:
-                    case EModifierId.Narrow:
-                    case EModifierId.Uphill:
+                    case EModifierId.Corrupt:
+                    case EModifierId.Unreliable:
                         var tape = coreLoop.Tape;
                         var index = tape.IndexOf(_card);
                         // The modifier is applied temporarily to every card after the current one

@@ -64,7 +64,7 @@ public record Entity
         m_Modifiers.Insert(0, modifier);
 
         // Runs after insertion, so the modifier already appears in Modifiers.
-        modifier.OnAdded(map: this, newIntents: newIntents);
+        modifier.OnAdded(owner: this, newIntents: newIntents);
     }
 
     /// <summary>
@@ -81,7 +81,7 @@ public record Entity
 
         m_Modifiers.Add(modifier);
 
-        modifier.OnAdded(map: this, newIntents: newIntents);
+        modifier.OnAdded(owner: this, newIntents: newIntents);
     }
 
     /// <summary>
@@ -98,7 +98,7 @@ public record Entity
             throw new InvalidOperationException();
         }
 
-        modifier.OnRemoved(map: this, newIntents: newIntents);
+        modifier.OnRemoved(owner: this, newIntents: newIntents);
     }
 
     /// <summary>

@@ -1,8 +1,6 @@
 using FenveTro.Game.Data;
-using FenveTro.Game.Grid;
 using FenveTro.Game.Intents;
 using FenveTro.Game.Modifiers;
-using Helpers = FenveTro.Game.Utils.Helpers;
 
 namespace FenveTro.Game.Pois;
 

@@ -34,8 +34,8 @@ public abstract record Robot(ERobotType Type, ImmutableArray<ECard> Deck, int Pr
    public override string ToString() => $"{Type}" + base.ToString();
    
    /// <summary>
-   /// Every difficulty other than Easy or Medium gets the Hard values. Tape count and DetoxiumPrime
-   /// count always start at zero.
+   /// Every difficulty other than Easy or Medium gets the Hard values. Carry and Delivery always
+   /// start at zero.
    /// </summary>
    protected static Currency CreateCurrency(MatchParameters parameters)
    {
@@ -48,7 +48,7 @@ public abstract record Robot(ERobotType Type, ImmutableArray<ECard> Deck, int Pr
                _ => Balancing.Instance.RobotHardEnergy
             }
          ),
-         CarryCapacity: (
+         MaxCarry: (
             parameters.Difficulty switch
             {
                EDifficulty.Easy => Balancing.Instance.EasyMaxCarry,
@@ -56,8 +56,8 @@ public abstract record Robot(ERobotType Type, ImmutableArray<ECard> Deck, int Pr
                _ => Balancing.Instance.HardMaxCarry
             }
          ),
-         TapeCount: 0,
-         DetoxiumPrimeCount: 0,
+         Carry: 0,
+         Delivery: 0,
          TapeLength: (parameters.Difficulty switch
          {
             EDifficulty.Easy => Balancing.Instance.EasyTapeLength,

@@ -25,7 +25,7 @@ public static class CardExtensions
     /// The next valid card index after applying corruption logic;
     /// returns -1 if the resulting index is out of bounds.
     /// </returns>
-    public static int NextIndexConsideringCorruption(int cardIndex, CoreLoop coreLoop)
+    public static int NextIndexConsideringCorruption(this int cardIndex, CoreLoop coreLoop)
     {
         // Bounds check current index first
         if (cardIndex < 0 || cardIndex >= coreLoop.Tape.Count) return -1;

@@ -29,7 +29,7 @@ public record FlyingDisk : PatchCard
     {
         // Moves one cell in the avatar's facing at intent time. The true flag goes with the flying
         // movement described above.
-        intents.Add(new Move(
+        intents.Add(new Intents.Move(
             avatarCell, 
             this,
             avatar.Direction,

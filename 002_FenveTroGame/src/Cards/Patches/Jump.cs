@@ -29,7 +29,7 @@ public record Jump : PatchCard
     {
         // Same move intent as FlyingDisk but with a distance of 2 cells, in the avatar's current
         // facing.
-        intents.Add(new Move(
+        intents.Add(new Intents.Move(
             avatarCell, 
             this,
             avatar.Direction,

@@ -37,7 +37,7 @@ public abstract record ModifyCardBase : PatchCard
         {
             var card = coreLoop.Tape[i];
             if (hasCorrupt) intents.Add(new ImmunizeCard(this, card, Modifier, EModifierDuration.Temporary, false));
-            else intents.Add(new ModifyCard(card, Modifier, EModifierDuration.Temporary));
+            else intents.Add(new ModifyCard(card, Modifier, EModifierDuration.Temporary, ECardLocation.Tape));
         }
     }
 

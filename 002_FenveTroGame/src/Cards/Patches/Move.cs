@@ -17,7 +17,7 @@ public sealed record Move : PatchCard
     /// </summary>
     protected override void CreateIntents(Cell avatarCell, Avatar avatar, CoreLoop coreLoop, Guid requestId, List<Intent> intents, List<Result> results)
     {
-        intents.Add(new FenveTro.Game.Intents.Move(avatarCell, this, avatar.Direction));
+        intents.Add(new FenveTro.Game.Intents.Move(avatarCell, this, avatar.Direction, false, 1));
     }
 
     public override string ToolTip => "Move one cell forward if it's free";

@@ -1,5 +1,4 @@
 using FenveTro.Game.Data;
-using FenveTro.Game.Modifiers.Card;
 
 namespace FenveTro.Game.Cards.Patches;
 

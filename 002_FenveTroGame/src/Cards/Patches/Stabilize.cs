@@ -34,7 +34,7 @@ public record Stabilize : PatchCard, IEquatable<Stabilize>
 		}
 
 		var executingCard = coreLoop.Tape[executingCardIndex];
-		intents.Add(new ImmunizeCard(this, executingCard, EModifierId._Invalid, EModifierDuration.ShortTerm, isImmune: true));
+		intents.Add(new ImmunizeCard(this, executingCard, EModifierId._Invalid, EModifierDuration.ShortTerm, canCorrupt: true));
 	}
 
 	protected override Type EqualityContract => typeof(Stabilize);

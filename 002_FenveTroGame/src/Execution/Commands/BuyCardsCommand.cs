@@ -7,7 +7,7 @@ using FenveTro.Game.Intents;
 
 namespace FenveTro.Game.Execution.Commands;
 
-public sealed record BuyCardsCommand(Guid RequestId, params int[] Cards) : Command(RequestId, typeof(GamblingRequest))
+public sealed record BuyCardsCommand(Guid RequestId, params int[] Cards) : Command(RequestId, typeof(ImproveRequest), typeof(GambleRequest))
 {
     protected override void CreateIntents(
         CoreLoop coreLoop,

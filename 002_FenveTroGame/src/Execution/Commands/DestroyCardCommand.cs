@@ -7,7 +7,7 @@ using FenveTro.Game.Intents;
 
 namespace FenveTro.Game.Execution.Commands;
 
-public sealed record DestroyCardCommand(Guid RequestId, int handIndex) : Command(RequestId, typeof(ImproveRequest))
+public sealed record DestroyCardCommand(Guid RequestId, int handIndex) : Command(RequestId, typeof(BufferOverflowRequest))
 {
     protected override void CreateIntents(
         CoreLoop coreLoop,

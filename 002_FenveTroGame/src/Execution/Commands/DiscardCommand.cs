@@ -9,7 +9,7 @@ using FenveTro.Game.Intents;
 
 namespace FenveTro.Game.Execution.Commands;
 
-public sealed record DiscardCommand(Guid RequestId, params int[] Indices) : Command(RequestId, typeof(ImproveRequest))
+public sealed record DiscardCommand(Guid RequestId, params int[] Indices) : Command(RequestId, typeof(ExecuteProgramRequest))
 {
     protected override void CreateIntents(
         CoreLoop coreLoop,

@@ -8,7 +8,7 @@ using FenveTro.Game.Intents;
 
 namespace FenveTro.Game.Execution.Commands;
 
-public sealed record MoveCardsCommand(Guid RequestId, Guid[] Hand, Guid[] Tape) : Command(RequestId, typeof(ImproveRequest))
+public sealed record MoveCardsCommand(Guid RequestId, Guid[] Hand, Guid[] Tape) : Command(RequestId, typeof(ExecuteProgramRequest))
 {
     protected override void CreateIntents(
         CoreLoop coreLoop,
