@@ -32,6 +32,10 @@ internal sealed class Play
         };
         CoreLoop = new CoreLoop(new SRandom((ulong)seed), new MatchParameters(robot, difficulty, seed));
         Runtime.Start(CoreLoop);
+        // The robot starts on plain grass, free of interference, whatever the board put there.
+        AvatarCell.Type = ECellType.Grass;
+        foreach (var modifier in AvatarCell.Modifiers.ToArray())
+            AvatarCell.RemoveModifier(modifier, []);
     }
 
     public Cell AvatarCell => CoreLoop.Board.Cells.Single(c => c.Poi is Avatar);
@@ -82,6 +86,8 @@ internal sealed class Play
     public IReadOnlyList<Result> RunTape(params Card[] cards)
     {
         CoreLoop.PatchDeck.AddRange(CoreLoop.Hand.Concat(CoreLoop.Tape));
+        CoreLoop.PatchDeck.RemoveAll(cards.Contains);
+        CoreLoop.Discard.RemoveAll(cards.Contains);
         CoreLoop.Hand.Clear();
         CoreLoop.Tape.Clear();
         CoreLoop.Hand.AddRange(cards);

@@ -79,7 +79,6 @@ public class RunTests
     public void TheRoundEndsInScoringWhenTheProgramsRunOut()
     {
         var play = new Play();
-        play.AvatarCell.Type = FenveTro.Game.Board.ECellType.Grass;
 
         for (int i = 1; i < play.CoreLoop.Robot.ProgramCount; i++)
             play.RunTape(Play.Card(ECard.NoOp));
