@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using FenveTro.Game;
 using FenveTro.Game.Cards;
 using FenveTro.Game.Cards.Patches;
-using FenveTro.Game.Cards.Programs;
-using FenveTro.Game.Cards.Spells;
 using FenveTro.Game.Modifiers;
 
 public partial class CardControl : Control
@@ -96,10 +94,10 @@ public partial class CardControl : Control
         if (m_Card == null)
         {
             m_Card = new DetoxiumPrime();
-            m_Card.AddModifier(new UnreliableCardModifier(EModifierDuration.UntilNextCardPlayed), []);
-            m_Card.AddModifier(new EffectiveModifier(EModifierDuration.UntilNextCardPlayed), []);
-            m_Card.AddModifier(new RaceConditionModifier(EModifierDuration.UntilNextCardPlayed), []);
-            m_Card.AddModifier(new OptimizedModifier(EModifierDuration.UntilNextCardPlayed), []);
+            m_Card.AddModifier(new UnreliableCardModifier(EModifierDuration.ShortTerm), []);
+            m_Card.AddModifier(new EffectiveModifier(EModifierDuration.ShortTerm), []);
+            m_Card.AddModifier(new RaceConditionModifier(EModifierDuration.ShortTerm), []);
+            m_Card.AddModifier(new OptimizedModifier(EModifierDuration.ShortTerm), []);
         }
 
         Refresh();
@@ -230,39 +228,39 @@ public partial class CardControl : Control
         // Every card id needs an image here. Any id not listed throws.
         var artTexturePath = m_Card.Id switch
         {
-            ECard.Spell_Bitflip => "res://images/bitflip.png",
-            ECard.Spell_ShortCircuit => "res://images/short-circuit.png",
-            ECard.Spell_Slipstream => "res://images/slipstream.png",
-            ECard.Spell_Latency => "res://images/latency.png",
-            ECard.Spell_Rain => "res://images/rain.png",
-            ECard.Spell_Drought => "res://images/drought.png",
-            ECard.Spell_Pest => "res://images/pest.png",
-            ECard.Spell_Gravity => "res://images/gravity.png",
-            ECard.Spell_HeatWave => "res://images/heat-wave.png",
-            ECard.Spell_SolarFlare => "res://images/solar-flare.png",
-            ECard.Spell_LightningStorm => "res://images/lightning-storm.png",
-            ECard.Spell_MeteorStorm => "res://images/meteor-storm.png",
-            ECard.Spell_WindStorm => "res://images/wind-storm.png",
-            ECard.Program_Move => "res://images/move.png",
-            ECard.Program_TurnLeft => "res://images/turn-left.png",
-            ECard.Program_TurnRight => "res://images/turn-right.png",
-            ECard.Program_Interact => "res://images/interact.png",
-            ECard.Program_NoOp => "res://images/no-op.png",
-            ECard.Program_Potentiate => "res://images/potentiate.png",
-            ECard.Program_Optimize => "res://images/optimize.png",
-            ECard.Program_Streamline => "res://images/streamline.png",
-            ECard.Program_Persist => "res://images/persist.png",
-            ECard.Program_Remember => "res://images/remember.png",
-            ECard.Program_Reason => "res://images/reason.png",
-            ECard.Patch_DetoxiumPrime => "res://images/detoxium-prime.png",
-            ECard.Patch_FlyingDisk => "res://images/flying-disk.png",
-            ECard.Patch_AluminumHat => "res://images/aluminum-hat.png",
-            ECard.Patch_EMField => "res://images/em-field.png",
-            ECard.Patch_AtomicClock => "res://images/atomic-clock.png",
-            ECard.Marker_Jump => "res://images/jump.png",
-            ECard.Marker_Repeat => "res://images/repeat.png",
-            ECard.Marker_Rest => "res://images/rest.png",
-            ECard.Marker_Stabilize => "res://images/stabilize.png",
+            ECard.Bitflip => "res://images/bitflip.png",
+            ECard.ShortCircuit => "res://images/short-circuit.png",
+            ECard.Slipstream => "res://images/slipstream.png",
+            ECard.Latency => "res://images/latency.png",
+            ECard.Rain => "res://images/rain.png",
+            ECard.Drought => "res://images/drought.png",
+            ECard.Pest => "res://images/pest.png",
+            ECard.Gravity => "res://images/gravity.png",
+            ECard.HeatWave => "res://images/heat-wave.png",
+            ECard.SolarFlare => "res://images/solar-flare.png",
+            ECard.LightningStorm => "res://images/lightning-storm.png",
+            ECard.MeteorStorm => "res://images/meteor-storm.png",
+            ECard.WindStorm => "res://images/wind-storm.png",
+            ECard.Move => "res://images/move.png",
+            ECard.TurnLeft => "res://images/turn-left.png",
+            ECard.TurnRight => "res://images/turn-right.png",
+            ECard.Interact => "res://images/interact.png",
+            ECard.NoOp => "res://images/no-op.png",
+            ECard.Potentiate => "res://images/potentiate.png",
+            ECard.Optimize => "res://images/optimize.png",
+            ECard.Streamline => "res://images/streamline.png",
+            ECard.Persist => "res://images/persist.png",
+            ECard.Remember => "res://images/remember.png",
+            ECard.Reason => "res://images/reason.png",
+            ECard.DetoxiumPrime => "res://images/detoxium-prime.png",
+            ECard.FlyingDisk => "res://images/flying-disk.png",
+            ECard.AluminumHat => "res://images/aluminum-hat.png",
+            ECard.EMField => "res://images/em-field.png",
+            ECard.AtomicClock => "res://images/atomic-clock.png",
+            ECard.Jump => "res://images/jump.png",
+            ECard.Repeat => "res://images/repeat.png",
+            ECard.Rest => "res://images/rest.png",
+            ECard.Stabilize => "res://images/stabilize.png",
             _ => throw new ArgumentOutOfRangeException()
         };
 
@@ -277,7 +275,7 @@ public partial class CardControl : Control
             ERarity.Common => new Color(1, 1, 1, 1),
             ERarity.Uncommon => new Color(0.3f, 1, 0.3f, 1),
             ERarity.Rare => new Color(0.4f, 0.6f, 1.5f, 1),
-            ERarity.Epic => new Color(0.8f, 0.3f, 1, 1),
+            ERarity.Magic => new Color(0.8f, 0.3f, 1, 1),
             ERarity.Legendary => new Color(1, 0.5f, 0.2f, 1),
             _ => throw new ArgumentOutOfRangeException()
         };

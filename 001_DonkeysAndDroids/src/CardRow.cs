@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Godot;
 using GCol = Godot.Collections;
-using FenveTro.Common;
 using FenveTro.Game;
 using FenveTro.Game.Cards;
 using FenveTro.Game.Modifiers;
@@ -820,6 +819,34 @@ public partial class CardRow : Control
         {
             control.Position = targetPos;
         }
+    }
+
+    /// <summary>
+    /// Shrinks a card that leaves the row to nothing, then frees it. Without a tween it is freed at
+    /// once.
+    /// </summary>
+    private void AnimateRemoval(Tween tween, CardControl control)
+    {
+        if (tween == null)
+        {
+            control.QueueFree();
+            return;
+        }
+
+        tween.TweenMethod(
+            Callable.From<float>(t =>
+            {
+                control.Scale = new Vector2(1 - t, 1 - t);
+                // The last step lands exactly on 1, so the card is freed once it has vanished.
+                if (t >= 1.0f)
+                {
+                    control.QueueFree();
+                }
+            }),
+            0.0f,
+            1.0f,
+            TotalAnimationDuration
+        );
     }
 
     private void CacheBackgroundPanels()

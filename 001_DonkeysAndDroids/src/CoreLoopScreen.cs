@@ -4,7 +4,6 @@ using Godot;
 using DonkeysAndDroids;
 using FenveTro.Game.Cards;
 using FenveTro.Game.Execution.Results;
-using FenveTro.Game.Programs;
 
 public partial class CoreLoopScreen : Control, IScreen
 {

@@ -52,10 +52,10 @@ public partial class MetaGameScreen : Control, IScreen
             button.Name = robot.ToString();
             button.Texture = robot switch
             {
-                ERobotType.HP_Advantage => ResourceLoader.Load<Texture2D>("uid://b51acya8abb3p"),
-                ERobotType.Neutral => ResourceLoader.Load<Texture2D>("uid://c6h1eqa6n2ca8"),
-                ERobotType.Attack_Advantage => ResourceLoader.Load<Texture2D>("uid://c6h1eqa6n2ca8"),
-                ERobotType.Defense_Advantage => ResourceLoader.Load<Texture2D>("uid://c6h1eqa6n2ca8"),
+                ERobotType.Vintage => ResourceLoader.Load<Texture2D>("uid://b51acya8abb3p"),
+                ERobotType.Courier => ResourceLoader.Load<Texture2D>("uid://c6h1eqa6n2ca8"),
+                ERobotType.Analyst => ResourceLoader.Load<Texture2D>("uid://c6h1eqa6n2ca8"),
+                ERobotType.Ranger => ResourceLoader.Load<Texture2D>("uid://c6h1eqa6n2ca8"),
                 _ => throw new ArgumentOutOfRangeException()
             };
 
@@ -126,7 +126,7 @@ public partial class MetaGameScreen : Control, IScreen
     {
 
         // Parse the seed, fallback to 0 (default) if invalid
-        if (!FenveTro.Game.Utils.SeedString.TryParse(newText, ref m_Seed))
+        if (!FenveTro.Game.Utils.SeedString.TryParse(newText, out m_Seed))
             m_Seed = 0;
 
         UpdateStartButtonState();

@@ -43,20 +43,21 @@ public partial class ModifierIcon : TextureRect
             EModifierId.Optimized => "res://images/optimized.png",
             EModifierId.Efficient => "res://images/efficient.png",
             EModifierId.Persistent => "res://images/persistent.png",
-            EModifierId.Safe => string.Empty,
+            EModifierId.Analytic => string.Empty,
             EModifierId.Rain => "res://images/rain.png",
             EModifierId.Drought => "res://images/drought.png",
             EModifierId.Pest => "res://images/pest.png",
             EModifierId.Gravity => "res://images/gravity.png",
             EModifierId.HeatWave => "res://images/heat-wave.png",
-            EModifierId.Buff => string.Empty,
-            EModifierId.Debuff => string.Empty,
-            EModifierId.Other => string.Empty,
+            EModifierId.CourierOverspill => string.Empty,
+            EModifierId.RangerFertileRest => string.Empty,
+            EModifierId.GlobalImmunity => string.Empty,
             _ => throw new ArgumentOutOfRangeException()
         };
 
-        // Safe, Buff, Debuff and Other map to an empty path, so this load has no file to find for
-        // them. An Id outside the switch throws instead of leaving a stale picture.
+        // Analytic, CourierOverspill, RangerFertileRest and GlobalImmunity map to an empty path, so
+        // this load has no file to find for them. An Id outside the switch throws instead of leaving
+        // a stale picture.
         Texture = GD.Load<Texture2D>(filePath);
 
         // The Id comes first, so the hint always opens with the modifier's name and is never empty

@@ -83,14 +83,14 @@ public class MusicManager
 		// Modifiers without a sound map to null, so the check below plays nothing for them.
 		m_SfxPlayer.Stream = ResourceLoader.Load<AudioStream>(modifier switch
 		{
-			EModifierId.MapIncrease => "uid://dnc8ksbbt8rxg",
-			EModifierId.MapDecrease => "uid://b8cgqw2meefkw",
-			EModifierId.DonkeyHealthIncrease => "uid://c5061hog183xe",
-			EModifierId.EnergyIncrease => "uid://djkcjn5niyhje",
-			EModifierId.CardUses => "uid://7toyoaj4xv5t",
-			EModifierId.ExtraAction => "uid://cij77w63o5ahu",
-			EModifierId.PickUpDonkeys => "uid://iccli4sklikc",
-			EModifierId.HalfHandStart => "uid://bmkqvi2y64wxk",
+			EModifierId.Corrupt => "uid://dnc8ksbbt8rxg",
+			EModifierId.Unreliable => "uid://b8cgqw2meefkw",
+			EModifierId.RaceCondition => "uid://c5061hog183xe",
+			EModifierId.Throttled => "uid://djkcjn5niyhje",
+			EModifierId.Effective => "uid://7toyoaj4xv5t",
+			EModifierId.Optimized => "uid://cij77w63o5ahu",
+			EModifierId.Efficient => "uid://iccli4sklikc",
+			EModifierId.Persistent => "uid://bmkqvi2y64wxk",
 			_ => null
 		});
 		if (m_SfxPlayer.Stream != null) m_SfxPlayer.Play();
@@ -108,6 +108,7 @@ public class MusicManager
 			ESound.Program => "uid://6cqu6nualhm2",
 			ESound.Card => "uid://b7508mnlvtm26",
 			ESound.Rest => "uid://bp1dme3dnek76",
+			ESound.EnergyLose => "res://sounds/energy-lose.wav",
 			_ => throw new ArgumentOutOfRangeException(nameof(sound), sound, null)
 		});
 		// All effects share one player, so a new effect cuts off one still playing.
@@ -118,12 +119,12 @@ public class MusicManager
 	{
 		m_SfxPlayer.Stream = ResourceLoader.Load<AudioStream>(cellType switch
 		{
-			ECellType.Ground => "uid://xc27unw7jisd",
-			ECellType.Plain => "uid://b1licxrv5a5kx",
-			ECellType.Hill => "uid://ufefxts5f0op",
-			ECellType.Forest => "uid://bkr83d0ylrgoh",
-			ECellType.Desert => "uid://fvia4q78bwmj",
-			ECellType.River => "uid://c22k1uvleut6w",
+			ECellType.Grass => "uid://xc27unw7jisd",
+			ECellType.Dry => "uid://b1licxrv5a5kx",
+			ECellType.Fertile => "uid://ufefxts5f0op",
+			ECellType.Mud => "uid://bkr83d0ylrgoh",
+			ECellType.Blocked => "uid://fvia4q78bwmj",
+			ECellType.Rocky => "uid://c22k1uvleut6w",
 			_ => throw new ArgumentOutOfRangeException(nameof(cellType), cellType, null)
 		});
 		m_SfxPlayer.Play();
@@ -154,6 +155,7 @@ public class MusicManager
 		Program,
 		Card,
 		Rest,
+		EnergyLose,
 	}
 	
 	private void CrossFade(AudioStreamPlayer player1, AudioStreamPlayer player2, ESong song, Tween tween)

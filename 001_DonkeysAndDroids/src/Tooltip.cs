@@ -148,14 +148,14 @@ public partial class Tooltip : Control
     {
         var result = cellType switch
         {
-            ECellType.Normal => "Plain and simple terrain, suitable for most tasks.",
+            ECellType.Grass => "Plain and simple terrain, suitable for most tasks.",
             ECellType.Dry =>
                 $"Resting replenishes {WrapColor($"{Balancing.Instance.DryRestEnergyMalus} less energy", ColorBad)} and interacting costs {WrapColor($"{Balancing.Instance.DryInteractEnergyMalus} more energy", ColorBad)}.",
             ECellType.Fertile =>
                 $"Replenish {WrapColor($"{Balancing.Instance.FertileRestEnergyReplenish} more energy", ColorGood)} while resting here.",
             ECellType.Mud => $"Movement is very difficult and costs {WrapColor($"{Balancing.Instance.MudMoveEnergyCost} more energy", ColorBad)}.",
-            ECellType.Lake => "Can't walk here, try jumping or flying.",
-            ECellType.Race => "When entering, programs have a high risk of race conditions.",
+            ECellType.Blocked => "Can't walk here, try jumping or flying.",
+            ECellType.Rocky => "When entering, programs have a high risk of race conditions.",
             _ => throw new ArgumentOutOfRangeException(nameof(cellType), cellType, null)
         };
 
@@ -166,12 +166,12 @@ public partial class Tooltip : Control
     {
         var result = type switch
         {
-            ECellType.Normal => "#9ccc65",
+            ECellType.Grass => "#9ccc65",
             ECellType.Dry => ColorModifier,
             ECellType.Fertile => ColorGood,
             ECellType.Mud => "#8d6e63",
-            ECellType.Lake => "#b0bec5",
-            ECellType.Race => "#b39ddb",
+            ECellType.Blocked => "#b0bec5",
+            ECellType.Rocky => "#b39ddb",
             _ => ColorText
         };
         return result;
@@ -247,7 +247,7 @@ public partial class Tooltip : Control
         m_Builder.Append("[/indent]\n");
     }
 
-    private void AppendCurrency(GameState.Currency currency)
+    private void AppendCurrency(FenveTro.Game.GameState.Currency currency)
     {
         AppendKeyValue("Remaining energy", currency.Energy.ToString());
         AppendKeyValue("Good carried", $"{currency.Carry}/{currency.MaxCarry}");
@@ -298,7 +298,7 @@ public partial class Tooltip : Control
             ERarity.Common => "#FFFFFF",
             ERarity.Uncommon => "#4CFF4C",
             ERarity.Rare => "#4C99FF",
-            ERarity.Epic => "#CC4CFF",
+            ERarity.Magic => "#CC4CFF",
             ERarity.Legendary => "#FF8033",
             _ => ColorText
         };

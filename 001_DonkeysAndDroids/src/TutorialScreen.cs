@@ -45,7 +45,7 @@ public partial class TutorialScreen : Control
         $"you have left. Every program is a chance to refine your route.",
 
         $"Different hexes change how your robot behaves:\n\n" +
-        $"{ String.Join('\n', Enum.GetValues<Board.ECellType>().Select(c => $" - { c_On}{c }{c_Off}: {Tooltip.GetCellDescription(c) }")) }" +
+        $"{ String.Join('\n', Enum.GetValues<FenveTro.Game.Board.ECellType>().Select(c => $" - { c_On}{c }{c_Off}: {Tooltip.GetCellDescription(c) }")) }" +
         $"\nPlan your path so you rest on helpful tiles and cross bad terrain only when it’s worth the cost.",
 
         $"Points of interest are where the real work happens:\n\n" +

@@ -171,7 +171,7 @@ public partial class ProgramScreen : Control, IScreen
 			m_Execute.Disabled = m_RunProgramCommand == null;
 			// Previews the run without executing it. If running would move the phase to Finished,
 			// the flame background and the tooltip mark this as the last program.
-			if (m_RunProgramCommand?.Preview(Main.Instance.CoreLoop).Any((Result r) => r is RunPhaseResult { NewRunPhase: ERunPhase.Finished }) == true)
+			if (m_RunProgramCommand?.Preview(Main.Instance.CoreLoop).Any((Result r) => r is RunPhaseResult { NewRunPhase: ERunPhase.Scoring }) == true)
 			{
 				m_FlameBackground.Visible = true;
 				m_Execute.TooltipText = "Execute last program";
