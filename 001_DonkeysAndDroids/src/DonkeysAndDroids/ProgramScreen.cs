@@ -169,7 +169,7 @@ public partial class ProgramScreen : Control, IScreen
 		if (m_Execute != null)
 		{
 			m_Execute.Disabled = m_RunProgramCommand == null;
-			// Previews the run without executing it. If running would move the phase to Finished,
+			// Previews the run without executing it. If running would move the phase to Scoring,
 			// the flame background and the tooltip mark this as the last program.
 			if (m_RunProgramCommand?.Preview(Main.Instance.CoreLoop).Any((Result r) => r is RunPhaseResult { NewRunPhase: ERunPhase.Scoring }) == true)
 			{
