@@ -26,7 +26,6 @@ public class CoreLoop
             ERobotType.Ranger => new Ranger(parameters),
             _ => throw new ArgumentOutOfRangeException(nameof(parameters))
         };
-        Currency = Robot.Currency;
         Board = FenveTro.Game.Board.Board.Generate(ref Random, Difficulty);
         PatchDeck = Robot.Deck.Select(AvailableCards.Instance.Create).ToList();
         // Every glitch once, in a fixed order before the shuffle so a seed always gives the same deck.
@@ -51,7 +50,6 @@ public class CoreLoop
         Random = other.Random;
         Difficulty = other.Difficulty;
         Robot = other.Robot.DeepClone();
-        Currency = other.Currency;
         Board = new FenveTro.Game.Board.Board(other.Board);
         Tape = other.Tape.Select(c => c.DeepClone()).ToList();
         Hand = other.Hand.Select(c => c.DeepClone()).ToList();
@@ -80,7 +78,11 @@ public class CoreLoop
 
     public FenveTro.Game.Board.Board Board { get; }
     public Robot Robot { get; }
-    public Currency Currency;
+    /// <summary>
+    /// The robot's own currency, which the run spends and earns, so the robot always shows what is
+    /// left.
+    /// </summary>
+    public ref Currency Currency => ref Robot.Currency;
     public SRandom Random;
     public EDifficulty Difficulty { get; }
     public ERunPhase RunPhase { get; set; }

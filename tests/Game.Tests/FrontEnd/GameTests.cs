@@ -259,9 +259,9 @@ public class GameTests : IDisposable
         Assert.Contains("Surface: Grass", player.Screen);
         Assert.Contains("Contains 8 goods", player.Screen);
 
-        player.Do("cell 0 0");
+        player.Do("press Discard", "cell 0 0");
         Assert.Contains("Vintage", player.Line("Vintage"));
-        Assert.Equal("Remaining energy: 50", player.Line("Remaining energy"));
+        Assert.Equal("Remaining energy: 49", player.Line("Remaining energy"));
 
         player.Do("cell -2 -3");
         Assert.Contains("Tower", player.Screen);

@@ -31,7 +31,6 @@ public class RunTests
             Assert.Equal(coreLoop.Robot.Deck.Length, coreLoop.Hand.Count + coreLoop.PatchDeck.Count);
             Assert.Equal(coreLoop.Robot.ProgramCount, coreLoop.ProgramCount);
             Assert.Empty(coreLoop.Tape);
-            Assert.Equal(coreLoop.Robot.Currency, coreLoop.Currency);
         }
     }
 
