@@ -132,18 +132,10 @@ public class Node : GodotObject
                 _ when part.StartsWith('%') => node.FindUnique(part[1..]),
                 _ => node.m_Children.FirstOrDefault(c => c.Name == part),
             };
-            if (found == null)
-            {
-                // Made where a scene would have had it: under the asking node for a unique name,
-                // along the path otherwise, of the type asked for at the end of the path.
-                var type = i == parts.Length - 1 ? typeof(T) : typeof(Control).IsAssignableFrom(typeof(T)) ? typeof(Control) : typeof(Node);
-                found = (Node)Activator.CreateInstance(type)!;
-                found.Name = part.TrimStart('%');
-                found.Owner = node.Scene;
-                found.UniqueNameInOwner = part.StartsWith('%');
-                node.AddChild(found);
-            }
-            node = found;
+            // Made where a scene would have had it: under the asking node for a unique name, along
+            // the path otherwise, of the type asked for at the end of the path.
+            var type = i == parts.Length - 1 ? typeof(T) : typeof(Control).IsAssignableFrom(typeof(T)) ? typeof(Control) : typeof(Node);
+            node = found ?? node.Make(type, part.TrimStart('%'), node.Scene, part.StartsWith('%'));
         }
         return (T)(object)node;
     }
@@ -163,9 +155,24 @@ public class Node : GodotObject
         }
     }
 
+    /// <summary>
+    /// A node the stand-in makes in place of a scene's; a control fills its parent.
+    /// </summary>
+    private Node Make(Type type, string name, Node owner, bool unique)
+    {
+        var node = (Node)Activator.CreateInstance(type)!;
+        node.Name = name;
+        node.Owner = owner;
+        node.UniqueNameInOwner = unique;
+        if (node is Control control)
+            control.FillsParent = true;
+        AddChild(node);
+        return node;
+    }
+
     private void MakeNameUnique(Node child)
     {
-        string name = child.m_Name;
+        string name = child.m_Name.ToString();
         if (name.Length == 0)
             name = child.GetType().Name;
         var unique = name;
@@ -212,36 +219,22 @@ public class Node : GodotObject
     /// </summary>
     private void FillExports()
     {
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         for (var type = GetType(); type != typeof(Node); type = type.BaseType!)
         {
-            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            var members = type.GetFields(flags).Select(f => (f.Name, f.FieldType, (Func<object?>)(() => f.GetValue(this)), (Action<object>)(v => f.SetValue(this, v)), f.IsDefined(typeof(ExportAttribute))))
-                .Concat(type.GetProperties(flags).Where(p => p.CanWrite).Select(p => (p.Name, p.PropertyType, (Func<object?>)(() => p.GetValue(this)), (Action<object>)(v => p.SetValue(this, v)), p.IsDefined(typeof(ExportAttribute)))));
-            foreach (var (name, memberType, get, set, exported) in members)
-            {
-                if (!exported || get() != null)
-                    continue;
-                if (typeof(Node).IsAssignableFrom(memberType))
-                {
-                    var child = m_Children.FirstOrDefault(c => c.Name == name) ?? (Node)Activator.CreateInstance(memberType)!;
-                    if (child.m_Parent == null)
-                    {
-                        child.Name = name;
-                        child.Owner = this;
-                        AddChild(child);
-                    }
-                    set(child);
-                }
-                else if (typeof(Resource).IsAssignableFrom(memberType))
-                {
-                    set(Blank(memberType, name));
-                }
-            }
+            foreach (var field in type.GetFields(flags).Where(f => f.IsDefined(typeof(ExportAttribute)) && f.GetValue(this) == null))
+                field.SetValue(this, Fill(field.Name, field.FieldType));
+            foreach (var property in type.GetProperties(flags).Where(p => p.IsDefined(typeof(ExportAttribute)) && p.GetValue(this) == null))
+                property.SetValue(this, Fill(property.Name, property.PropertyType));
         }
     }
 
-    private static Resource Blank(Type type, string name)
+    private object? Fill(string name, Type type)
     {
+        if (typeof(Node).IsAssignableFrom(type))
+            return m_Children.FirstOrDefault(c => c.Name == name) ?? Make(type, name, this, false);
+        if (!typeof(Resource).IsAssignableFrom(type))
+            return null;
         var resource = (Resource)Activator.CreateInstance(type)!;
         resource.ResourcePath = name;
         return resource;
