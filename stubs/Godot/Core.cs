@@ -204,9 +204,10 @@ public static class ResourceLoader
 public static class GD
 {
     /// <summary>
-    /// Where the engine's log goes: standard error, so standard output shows the screen alone.
+    /// Where the engine's log goes; the start opens user://logs/godot.log for it, so standard output
+    /// shows the screen alone.
     /// </summary>
-    internal static TextWriter Log { get; set; } = Console.Error;
+    internal static TextWriter Log { get; set; } = TextWriter.Null;
 
     public static T Load<T>(string path) where T : class => ResourceLoader.Load<T>(path)!;
 
@@ -241,9 +242,21 @@ public static class AudioServer
     public static float GetBusVolumeDb(int busIdx) => Volumes[busIdx];
 }
 
+public static class ProjectSettings
+{
+    /// <summary>
+    /// "user://" is the folder that the environment variable GODOT_USER_DIR names, else a folder in
+    /// the user's local data.
+    /// </summary>
+    public static string GlobalizePath(string path) => path.StartsWith("user://")
+        ? Path.Combine(Environment.GetEnvironmentVariable("GODOT_USER_DIR") ??
+                       Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DonkeysAndDroids"),
+                       path["user://".Length..])
+        : path;
+}
+
 /// <summary>
-/// A text file of sections and keys, as Godot writes it. "user://" is the folder that the
-/// environment variable GODOT_USER_DIR names, else a folder in the user's local data.
+/// A text file of sections and keys, as Godot writes it.
 /// </summary>
 public class ConfigFile : RefCounted
 {
@@ -261,7 +274,7 @@ public class ConfigFile : RefCounted
 
     public Error Load(string path)
     {
-        var file = Globalize(path);
+        var file = ProjectSettings.GlobalizePath(path);
         if (!File.Exists(file))
             return Error.FileNotFound;
 
@@ -278,7 +291,7 @@ public class ConfigFile : RefCounted
 
     public Error Save(string path)
     {
-        var file = Globalize(path);
+        var file = ProjectSettings.GlobalizePath(path);
         Directory.CreateDirectory(Path.GetDirectoryName(file)!);
         File.WriteAllLines(file, m_Sections.SelectMany(s =>
             s.Value.Select(k => $"{k.Key}={Format(k.Value.Obj)}").Prepend($"[{s.Key}]").Append("")));
@@ -291,10 +304,4 @@ public class ConfigFile : RefCounted
         IFormattable number => number.ToString(null, CultureInfo.InvariantCulture),
         _ => $"{value}"
     };
-
-    private static string Globalize(string path) => path.StartsWith("user://")
-        ? Path.Combine(Environment.GetEnvironmentVariable("GODOT_USER_DIR") ??
-                       Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DonkeysAndDroids"),
-                       path["user://".Length..])
-        : path;
 }

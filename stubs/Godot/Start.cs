@@ -48,9 +48,12 @@ public sealed class Session
     private Control? m_Hovered;
     private string m_Clipboard = "";
 
+    /// <summary>
+    /// Starts the game; the engine's log goes to the writer given, else to user://logs/godot.log.
+    /// </summary>
     public Session(TextWriter? log = null)
     {
-        GD.Log = log ?? Console.Error;
+        GD.Log = log ?? OpenLog();
         Input.Reset();
         DisplayServer.Clipboard = "";
         AudioStreamPlayer.Played.Clear();
@@ -70,6 +73,13 @@ public sealed class Session
     }
 
     public SceneTree Tree { get; }
+
+    private static StreamWriter OpenLog()
+    {
+        var file = ProjectSettings.GlobalizePath("user://logs/godot.log");
+        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+        return new StreamWriter(file) { AutoFlush = true };
+    }
 
     public bool HasQuit => Tree.QuitRequested;
 

@@ -149,6 +149,19 @@ public class ModifierTests
     }
 
     [Fact]
+    public void EfficientCardsTakeNoHandSpace()
+    {
+        var play = new Play();
+        var hand = play.CoreLoop.Hand;
+        play.CoreLoop.PatchDeck.Add(hand[0]);
+        hand[0] = Play.Card(ECard.Move, EModifierId.Efficient);
+
+        play.Submit(id => new DiscardCommand(id, 1));
+
+        Assert.Equal(play.CoreLoop.Currency.HandSize + 1, hand.Count);
+    }
+
+    [Fact]
     public void ImmunityCardsDisarmTheNextOrLaterInstructions()
     {
         var play = new Play();
