@@ -226,20 +226,16 @@ public static class DisplayServer
     internal static string Clipboard { get; set; } = "";
 
     public static void ClipboardSet(string clipboard) => Clipboard = clipboard;
-
-    public static string ClipboardGet() => Clipboard;
 }
 
 public static class AudioServer
 {
     private static readonly string[] s_Buses = ["Master", "Music", "Sfx"];
-    internal static float[] Volumes { get; } = new float[s_Buses.Length];
+    private static readonly float[] s_Volumes = new float[s_Buses.Length];
 
     public static int GetBusIndex(StringName busName) => Array.IndexOf(s_Buses, (string)busName!);
 
-    public static void SetBusVolumeDb(int busIdx, float volumeDb) => Volumes[busIdx] = volumeDb;
-
-    public static float GetBusVolumeDb(int busIdx) => Volumes[busIdx];
+    public static void SetBusVolumeDb(int busIdx, float volumeDb) => s_Volumes[busIdx] = volumeDb;
 }
 
 public static class ProjectSettings
