@@ -94,8 +94,10 @@ public partial class ProgramScreen : Control, IScreen
 
 	private void OnSortPressed()
 	{
-		// Sorting only reorders the hand on screen with its own tween.
+		// Sorting reorders the hand on screen with its own tween, then sends the new order so the
+		// game's hand matches the indices that Discard takes from the screen.
 		m_Hand.Configure(CardRow.GetSortedCards(m_Hand.OrderedCards), GetTree().CreateTween());
+		OnOrderChanged();
 	}
 
 	public void Deactivate()

@@ -71,6 +71,10 @@ public class GameTests : IDisposable
         Assert.Equal("Card_Interact", player.Cards("Hand")[0]);
         player.Do("press Sort");
         Assert.Equal("Card_Move", player.Cards("Hand")[0]);
+        player.Do("click Hand/Card_TurnLeft", "click Hand/Card_Interact2", "press Discard");
+        Assert.Equal("Energy/Label: 48", player.Line("Energy/Label"));
+        Assert.DoesNotContain(player.Cards("Hand"), c => c is "Card_TurnLeft" or "Card_Interact2");
+        Assert.DoesNotContain(player.CardLines("Hand"), c => c.Contains("selected"));
 
         player.Do("drag Hand/Card_Move Tape");
         Assert.Equal(["Card_Move"], player.Cards("Tape"));
@@ -88,7 +92,7 @@ public class GameTests : IDisposable
         Assert.Equal("TapeLabel: 6 / 6", player.Line("TapeLabel"));
 
         player.Do("click Hand/Card_Interact3", "press Discard");
-        Assert.Equal("Energy/Label: 49", player.Line("Energy/Label"));
+        Assert.Equal("Energy/Label: 47", player.Line("Energy/Label"));
         Assert.DoesNotContain("Card_Interact3", player.Cards("Hand"));
         Assert.Equal("HandLabel: 9 / 9", player.Line("HandLabel"));
 
@@ -96,7 +100,7 @@ public class GameTests : IDisposable
         Assert.Equal("cell (0, -1): AvatarTopRightTexture", player.Line("cell (0, -1)"));
         Assert.Equal("cell (-1, 0): CrateTexture CheckmarkTexture", player.Line("cell (-1, 0)"));
         Assert.Equal("Carry/Label: 8/10", player.Line("Carry/Label"));
-        Assert.Equal("Energy/Label: 43", player.Line("Energy/Label"));
+        Assert.Equal("Energy/Label: 41", player.Line("Energy/Label"));
         Assert.Equal("Program/Label: Program 2/5", player.Line("Program/Label"));
         Assert.Empty(player.Cards("Tape"));
 
@@ -260,11 +264,11 @@ public class GameTests : IDisposable
         Assert.Contains("Contains 8 goods", player.Screen);
 
         player.Do("press Discard", "cell 0 0");
-        Assert.Contains("Vintage", player.Line("Vintage"));
+        Assert.Equal("Vintage", player.Line("Vintage"));
         Assert.Equal("Remaining energy: 49", player.Line("Remaining energy"));
 
         player.Do("cell -2 -3");
-        Assert.Contains("Tower", player.Screen);
+        Assert.Contains("        Tower\n        Active\n", player.Screen);
         Assert.Contains("Unreliable [Permanent]", player.Screen);
     }
 

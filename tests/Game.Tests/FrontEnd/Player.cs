@@ -40,16 +40,6 @@ internal sealed class Player
     }
 
     /// <summary>
-    /// A command the game refuses; returns why.
-    /// </summary>
-    public string Refused(string command)
-    {
-        var output = Session.Run(command);
-        Assert.StartsWith("!", output);
-        return output;
-    }
-
-    /// <summary>
     /// The first line of the screen that starts with the text, trimmed.
     /// </summary>
     public string Line(string start) =>
