@@ -18,22 +18,32 @@ public abstract record CorruptModifierBase(EModifierKind Kind, EModifierDuration
 
 /// <summary>
 /// Unreliable on a card, or on the cell the avatar stands on: with UnreliableChance the instruction
-/// fails, as the modifier joins the debuff sources of its non-immune intents.
+/// fails whole, as the modifier joins the debuff sources of its non-immune intents.
 /// </summary>
 public abstract record UnreliableModifierBase(EModifierKind Kind, EModifierDuration Duration) : Modifier(Kind, EModifierId.Unreliable, Duration)
 {
+    /// <summary>
+    /// Whether the instruction running now fails for this modifier.
+    /// </summary>
+    private bool m_Failing;
+
+    /// <summary>
+    /// The stack rolls with the card of an instruction as it starts and clears the roll with null
+    /// as it ends. A card immune to Unreliable never fails for it, whichever entity holds it.
+    /// </summary>
+    public void Roll(Card? instruction, CoreLoop coreLoop) =>
+        m_Failing = instruction != null
+                    && !instruction.Modifiers.OfType<GlobalImmunityModifier>().Any(m => m.Covers(EModifierId.Unreliable))
+                    && coreLoop.Random.NextSingle() < Balancing.Instance.UnreliableChance;
+
     public override void Before(Guid requestId, ReadOnlySpan<Intent> intents, CoreLoop coreLoop, Entity owner, List<Intent> newIntents, List<Result> results)
     {
-        // Only instructions fail: outside a program every intent is a command's own, or a glitch's.
-        if (coreLoop.RunPhase != ERunPhase.ExecuteProgram)
+        if (!m_Failing)
             return;
 
-        var failing = intents.ToArray().Where(i => !i.Immune).ToArray();
-        if (failing.Length == 0 || coreLoop.Random.NextSingle() >= Balancing.Instance.UnreliableChance)
-            return;
-
-        foreach (var intent in failing)
-            intent.DebuffSources.Add(this);
+        foreach (var intent in intents)
+            if (!intent.Immune)
+                intent.DebuffSources.Add(this);
     }
 
     public override string ToolTip => $"The instruction fails {Balancing.Instance.UnreliableChance * 100f:N0}% of the time.";
@@ -99,13 +109,26 @@ public record RaceConditionModifier(EModifierDuration Duration) : Modifier(EModi
 
 public record ThrottledModifier(EModifierDuration Duration) : Modifier(EModifierKind.Card, EModifierId.Throttled, Duration)
 {
+    /// <summary>
+    /// The run of the card this modifier last charged, so each run pays the extra once.
+    /// </summary>
+    private Result? m_ChargedRun;
+
     protected override Modifier CreateInstance() => new ThrottledModifier(Duration);
 
+    /// <summary>
+    /// Charges the card's cost, or on a card that costs nothing to play the first intent of its
+    /// run, so a throttled rest restores less.
+    /// </summary>
     public override void Before(Guid requestId, ReadOnlySpan<Intent> intents, CoreLoop coreLoop, Entity owner, List<Intent> newIntents, List<Result> results)
     {
-        foreach (var intent in intents)
-            if (intent is CardCostIntent cost && ReferenceEquals(cost.Card, owner))
-                cost.EnergyCost += Balancing.Instance.CardPlayEnergyCost;
+        var run = results.LastOrDefault(r => r is RunCardResult runCard && ReferenceEquals(runCard.Card, owner));
+        if (run == null || ReferenceEquals(run, m_ChargedRun))
+            return;
+
+        m_ChargedRun = run;
+        var cost = intents.ToArray().FirstOrDefault(i => i is CardCostIntent c && ReferenceEquals(c.Card, owner)) ?? intents[0];
+        cost.EnergyCost += Balancing.Instance.CardPlayEnergyCost;
     }
 
     public override string ToolTip => $"The instruction costs {Balancing.Instance.CardPlayEnergyCost} more energy.";
@@ -188,15 +211,27 @@ public record GlobalImmunityModifier(EModifierDuration Duration) : Modifier(EMod
 {
     public List<(Card Source, EModifierId Id)> Modifiers { get; } = [];
 
+    /// <summary>
+    /// Every source ever listed, so that one whose entry was taken out is lifted too.
+    /// </summary>
+    private readonly HashSet<Card> m_Sources = [];
+
     protected override Modifier CreateInstance()
     {
         var clone = new GlobalImmunityModifier(Duration);
         clone.Modifiers.AddRange(Modifiers);
+        clone.m_Sources.UnionWith(m_Sources);
         return clone;
     }
 
+    public bool Covers(EModifierId id) => Modifiers.Any(m => m.Id == EModifierId._Invalid || m.Id == id);
+
+    /// <summary>
+    /// Lifts what it put on before and puts on what the entries cover now.
+    /// </summary>
     public void Apply(Entity owner)
     {
+        Lift(owner);
         foreach (var (source, id) in Modifiers)
             foreach (var modifier in Covered(owner, id))
                 modifier.DebuffSources.Add(source);
@@ -204,11 +239,13 @@ public record GlobalImmunityModifier(EModifierDuration Duration) : Modifier(EMod
 
     public override void OnAdded(Entity owner, List<Intent> newIntents) => Apply(owner);
 
-    public override void OnRemoved(Entity owner, List<Intent> newIntents)
+    public override void OnRemoved(Entity owner, List<Intent> newIntents) => Lift(owner);
+
+    private void Lift(Entity owner)
     {
-        foreach (var (source, id) in Modifiers)
-            foreach (var modifier in Covered(owner, id))
-                modifier.DebuffSources.Remove(source);
+        m_Sources.UnionWith(Modifiers.Select(m => m.Source));
+        foreach (var modifier in owner.Modifiers)
+            modifier.DebuffSources.ExceptWith(m_Sources);
     }
 
     private IEnumerable<Modifier> Covered(Entity owner, EModifierId id) =>

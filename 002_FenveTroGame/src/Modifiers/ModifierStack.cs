@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using FenveTro.Game.Board;
+using FenveTro.Game.Cards;
 using FenveTro.Game.Execution.Results;
 using FenveTro.Game.GameState;
 using FenveTro.Game.Intents;
@@ -20,12 +21,22 @@ public class ModifierStack : Stack<Entity>
             foreach (var immunity in entity.Modifiers.OfType<GlobalImmunityModifier>())
                 immunity.Apply(entity);
 
+        // An instruction is the card on top: each unreliable modifier rolls once for all of it,
+        // follow-ups included, and fails nothing outside an instruction.
+        var unreliable = ActiveModifiers().Select(a => a.Modifier).OfType<UnreliableModifierBase>().ToArray();
+        foreach (var modifier in unreliable)
+            modifier.Roll(Peek() as Card, coreLoop);
+
         Run(requestId, coreLoop, intents, results, force, verbose);
+
+        foreach (var modifier in unreliable)
+            modifier.Roll(null, coreLoop);
     }
 
     /// <summary>
     /// Before hooks, then the batch in order until an intent is invalid, then After hooks; what the
-    /// hooks and the intents queue goes through the same steps.
+    /// hooks and the intents queue goes through the same steps. A card modification whose card
+    /// already has that modifier is passed over, so an effect on many cards still reaches the rest.
     /// </summary>
     private void Run(Guid requestId, CoreLoop coreLoop, List<Intent> intents, List<Result> results, bool force, bool verbose)
     {
@@ -40,6 +51,9 @@ public class ModifierStack : Stack<Entity>
         List<Intent> followUps = [];
         foreach (var intent in intents)
         {
+            if (intent is ModifyCard modify && modify.Card.Modifiers.Any(m => m.Id == modify.ModifierId))
+                continue;
+
             if (!force && !intent.IsValid(coreLoop))
             {
                 var reason = coreLoop.Currency.Energy < Math.Max(0, intent.EnergyCost) ? EInvalidReason.NoEnergy : EInvalidReason.Invalid;

@@ -65,6 +65,7 @@ public class ModifierTests
         var chance = Balancing.Instance.UnreliableChance;
         var failing = RandomWhere(r => r.NextSingle() < chance);
         var working = RandomWhere(r => r.NextSingle() >= chance && r.NextSingle() >= chance);
+        var passThenFail = RandomWhere(r => r.NextSingle() >= chance && r.NextSingle() < chance);
 
         var play = new Play();
         var start = play.AvatarCell;
@@ -77,6 +78,12 @@ public class ModifierTests
         play.CoreLoop.Random = working;
         play.RunTape(Play.Card(ECard.Move, EModifierId.Unreliable));
         Assert.NotSame(start, play.AvatarCell);
+
+        // One roll for the whole instruction: the pick-up that follows an interaction does not roll again.
+        play.Ahead().Poi = new Crate { Amount = 4 };
+        play.CoreLoop.Random = passThenFail;
+        play.RunTape(Play.Card(ECard.Interact, EModifierId.Unreliable));
+        Assert.Equal(4, play.CoreLoop.Currency.Carry);
 
         play.Ahead();
         var moved = play.AvatarCell;
@@ -94,6 +101,10 @@ public class ModifierTests
         play.CoreLoop.Random = failing;
         play.RunTape(Play.Card(ECard.TurnLeft));
         Assert.Equal(facing, play.Avatar.Direction);
+        play.CoreLoop.Random = passThenFail;
+        play.RunTape(Play.Card(ECard.AluminumHat), Play.Card(ECard.TurnLeft));
+        Assert.Equal(facing.RotateLeft(), play.Avatar.Direction);
+        play.Avatar.Direction = facing;
 
         play.CoreLoop.Random = working;
         play.RunTape(Play.Card(ECard.Interact));
@@ -106,11 +117,17 @@ public class ModifierTests
     public void ThrottledCostsMoreAndOptimizedNothing()
     {
         var play = new Play();
+        var cost = Balancing.Instance.CardPlayEnergyCost;
         var energy = play.CoreLoop.Currency.Energy;
+        play.RunTape(Play.Card(ECard.TurnLeft, EModifierId.Throttled));
+        Assert.Equal(energy -= 2 * cost, play.CoreLoop.Currency.Energy);
 
-        play.RunTape(Play.Card(ECard.TurnLeft, EModifierId.Throttled), Play.Card(ECard.TurnLeft, EModifierId.Optimized));
+        play.RunTape(Play.Card(ECard.NoOp, EModifierId.Throttled));
+        Assert.Equal(energy += Balancing.Instance.CardNoOpEnergyReplenish - cost, play.CoreLoop.Currency.Energy);
 
-        Assert.Equal(energy - 2 * Balancing.Instance.CardPlayEnergyCost, play.CoreLoop.Currency.Energy);
+        // Optimize passes over a card that is already optimized and still reaches the next one.
+        play.RunTape(Play.Card(ECard.Optimize), Play.Card(ECard.TurnLeft, EModifierId.Optimized), Play.Card(ECard.TurnLeft));
+        Assert.Equal(energy - cost, play.CoreLoop.Currency.Energy);
     }
 
     [Fact]
@@ -174,9 +191,14 @@ public class ModifierTests
         ahead = play.Ahead();
         play.RunTape(Play.Card(ECard.EMField), corrupt);
         Assert.Same(ahead, play.AvatarCell);
+        var behind = play.AvatarCell;
         ahead = play.Ahead();
         play.RunTape(corrupt);
         Assert.Same(ahead, play.AvatarCell);
+
+        // A corrupt EM Field takes the immunity away again.
+        play.RunTape(Play.Card(ECard.EMField, EModifierId.Corrupt), corrupt);
+        Assert.Same(behind, play.AvatarCell);
 
         play.FinishRound();
         Assert.DoesNotContain(corrupt.Modifiers, m => m is GlobalImmunityModifier);
@@ -257,8 +279,13 @@ public class ModifierTests
         var energy = play.CoreLoop.Currency.Energy;
 
         play.RunTape(Play.Card(ECard.TurnLeft));
+        Assert.Equal(energy -= Balancing.Instance.HeatWaveEnergyPenalty + Balancing.Instance.CardPlayEnergyCost, play.CoreLoop.Currency.Energy);
 
-        Assert.Equal(energy - Balancing.Instance.HeatWaveEnergyPenalty - Balancing.Instance.CardPlayEnergyCost, play.CoreLoop.Currency.Energy);
+        // Interference fails the instruction, never the penalty.
+        play.AvatarCell.AddModifier(new UnreliableCellModifier(EModifierDuration.Permanent), []);
+        play.CoreLoop.Random = RandomWhere(r => r.NextSingle() < Balancing.Instance.UnreliableChance && r.NextSingle() < Balancing.Instance.UnreliableChance);
+        play.RunTape(Play.Card(ECard.TurnLeft));
+        Assert.Equal(energy - Balancing.Instance.HeatWaveEnergyPenalty, play.CoreLoop.Currency.Energy);
     }
 
     [Fact]
