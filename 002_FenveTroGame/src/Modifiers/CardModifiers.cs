@@ -1,7 +1,6 @@
 using FenveTro.Game.Board;
 using FenveTro.Game.Cards;
 using FenveTro.Game.Data;
-using FenveTro.Game.Execution;
 using FenveTro.Game.Execution.Results;
 using FenveTro.Game.GameState;
 using FenveTro.Game.Intents;
@@ -15,6 +14,26 @@ namespace FenveTro.Game.Modifiers;
 /// reachability and is copied onto the tape by Move.
 /// </summary>
 public abstract record CorruptModifierBase(EModifierKind Kind, EModifierDuration Duration) : Modifier(Kind, EModifierId.Corrupt, Duration);
+
+/// <summary>
+/// The runs of a card, as RunProgram reports them: a card's modifiers see every batch of its run,
+/// and some act once a run.
+/// </summary>
+internal static class CardRun
+{
+    /// <summary>
+    /// True for the first call in each run of the card; the run is noted in answered.
+    /// </summary>
+    public static bool IsNew(Entity card, List<Result> results, ref Result? answered)
+    {
+        var run = results.LastOrDefault(r => r is RunCardResult runCard && ReferenceEquals(runCard.Card, card));
+        if (run == null || ReferenceEquals(run, answered))
+            return false;
+
+        answered = run;
+        return true;
+    }
+}
 
 /// <summary>
 /// Unreliable on a card, or on the cell the avatar stands on: with UnreliableChance the instruction
@@ -122,11 +141,9 @@ public record ThrottledModifier(EModifierDuration Duration) : Modifier(EModifier
     /// </summary>
     public override void Before(Guid requestId, ReadOnlySpan<Intent> intents, CoreLoop coreLoop, Entity owner, List<Intent> newIntents, List<Result> results)
     {
-        var run = results.LastOrDefault(r => r is RunCardResult runCard && ReferenceEquals(runCard.Card, owner));
-        if (run == null || ReferenceEquals(run, m_ChargedRun))
+        if (!CardRun.IsNew(owner, results, ref m_ChargedRun))
             return;
 
-        m_ChargedRun = run;
         var cost = intents.ToArray().FirstOrDefault(i => i is CardCostIntent c && ReferenceEquals(c.Card, owner)) ?? intents[0];
         cost.EnergyCost += Balancing.Instance.CardPlayEnergyCost;
     }
@@ -164,14 +181,9 @@ public record EffectiveModifier(EModifierDuration Duration) : Modifier(EModifier
 
     public override void After(Guid requestId, ReadOnlySpan<Intent> intents, CoreLoop coreLoop, Entity owner, List<Intent> newIntents, List<Result> results)
     {
-        if (owner is not Card card)
+        if (owner is not Card card || !CardRun.IsNew(card, results, ref m_AnsweredRun))
             return;
 
-        var run = results.LastOrDefault(r => r is RunCardResult runCard && ReferenceEquals(runCard.Card, card));
-        if (run == null || ReferenceEquals(run, m_AnsweredRun))
-            return;
-
-        m_AnsweredRun = run;
         if (coreLoop.Random.NextSingle() >= Balancing.Instance.EffectiveChance)
             return;
 

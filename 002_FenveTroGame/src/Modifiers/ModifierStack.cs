@@ -23,9 +23,10 @@ public class ModifierStack : Stack<Entity>
 
         // An instruction is the card on top: each unreliable modifier rolls once for all of it,
         // follow-ups included, and fails nothing outside an instruction.
+        var instruction = Peek() as Card;
         var unreliable = ActiveModifiers().Select(a => a.Modifier).OfType<UnreliableModifierBase>().ToArray();
         foreach (var modifier in unreliable)
-            modifier.Roll(Peek() as Card, coreLoop);
+            modifier.Roll(instruction, coreLoop);
 
         Run(requestId, coreLoop, intents, results, force, verbose);
 
