@@ -308,6 +308,10 @@ namespace FenveTro.Game.Board
                 crates[i].Amount = crateAmount;
                 realisedCratesAmount += crateAmount;
             }
+            // As for the sheds, the target is raised when the other crates already reach it, so
+            // the last crate still holds 1.
+            if (realisedCratesAmount >= cratesTargetAmount)
+                cratesTargetAmount = realisedCratesAmount + 1;
             // The last crate takes the remainder, so amounts sum to cratesTargetAmount.
             crates[^1].Amount = cratesTargetAmount - realisedCratesAmount;
             #endregion
@@ -326,15 +330,18 @@ namespace FenveTro.Game.Board
         /// callback. Accepted cells leave both lists and count toward needed; refused cells are not
         /// grown from. A neighbour is queued only when a draw is at least spread, so a higher
         /// spread gives smaller patches. Neighbours come only from cells, so consumed cells are
-        /// never offered again. Splat stops at needed or when startCells is empty, and does nothing
-        /// when needed is zero or less.
+        /// never offered again. Splat stops at needed, when startCells is empty or when every start
+        /// cell was refused since the last accepted one, and does nothing when needed is zero or
+        /// less.
         /// </summary>
         private static void Splat(List<Cell> cells, List<Cell> startCells, ref SRandom random, int needed, float spread, Func<Cell, bool> callback)
         {
             int amountCells = 0;
+            // Until a cell is accepted nothing changes, so a refused cell would be refused again.
+            var refused = new HashSet<Cell>();
             while (amountCells < needed)
             {
-                if (startCells.Count == 0)
+                if (startCells.Count == 0 || startCells.All(refused.Contains))
                     return;
 
                 var queue = new Queue<Cell>();
@@ -348,10 +355,14 @@ namespace FenveTro.Game.Board
                         continue;
 
                     if (!callback(cell))
+                    {
+                        refused.Add(cell);
                         continue;
+                    }
 
                     cells.Remove(cell);
                     startCells.Remove(cell);
+                    refused.Clear();
                     
                     amountCells++;
 

@@ -55,11 +55,11 @@ namespace FenveTro.Game.Intents
                 return false;
 
             // The input must be a permutation of the current cards. Duplicates collapse in the
-            // sets, so the same card listed twice still passes if the set sizes match.
+            // sets, so a card listed twice is caught by the lists holding more cards than the set.
             var inputCards = _hand.ToHashSet().Union(_tape).ToHashSet();
             var cards = coreLoop.Hand.Union(coreLoop.Tape).ToArray();
 
-            if (inputCards.Count != cards.Length)
+            if (inputCards.Count != cards.Length || _hand.Length + _tape.Length != cards.Length)
                 return false;
 
             foreach (var card in cards)

@@ -164,9 +164,10 @@ public struct SRandom
         // Zero is checked before equality, so Next(0, 0) and Next(5, 0) both return zero.
         if (upperLimit == 0) return 0;
         if (lowerLimit == upperLimit) return lowerLimit;
-        // The span is taken in unsigned arithmetic and masked to 31 bits. This handles a negative
-        // lowerLimit: for example, Next(-3, 2) uses a span of 5 and returns a value from -3 to 1.
-        return lowerLimit + (int)(Next() % (((uint)upperLimit - (uint)lowerLimit) & int.MaxValue));
+        // The span is taken in unsigned arithmetic, which holds every span up to 2^32 - 1. This
+        // handles a negative lowerLimit: for example, Next(-3, 2) uses a span of 5 and returns a
+        // value from -3 to 1.
+        return lowerLimit + (int)(Next() % ((uint)upperLimit - (uint)lowerLimit));
     }
     
     /// <summary>

@@ -167,14 +167,13 @@ public static class SeedString
     {
         u = 0;
         if (span.Length == 0) return false;              // empty payload is invalid
-        // Seven base-32 digits hold 35 bits, more than a uint can. The shifts in the loop below
-        // silently drop the extra top bits, so an overlong seven-digit code wraps rather than
-        // failing.
+        // Seven base-32 digits hold 35 bits, more than a uint can. A shift in the loop below that
+        // would drop set top bits fails instead, so an overlong seven-digit code is refused.
         if (span.Length > 7) return false;               // >35 bits total
 
         for (int i = 0; i < span.Length; i++)
         {
-            if (!TryMap(span[i], out int v)) return false;
+            if (!TryMap(span[i], out int v) || (u >> 27) != 0) return false;
             u = (u << 5) | (uint)v;
         }
         return true;

@@ -41,6 +41,18 @@ public class BoardTests
     }
 
     [Fact]
+    public void GenerationEndsWhenEveryStartCellLeftMustBeRefused()
+    {
+        // On this board a patch once had only start cells left that would cut a point of interest off.
+        var generation = Task.Run(() =>
+        {
+            var random = new SRandom(509);
+            return Board.Generate(ref random, EDifficulty.Hard);
+        });
+        Assert.True(generation.Wait(TimeSpan.FromSeconds(30)), "Board generation hangs");
+    }
+
+    [Fact]
     public void SeedStringsRoundTripAndForgiveTypingSlips()
     {
         foreach (var seed in new[] { 1, 31, 123456789, int.MaxValue, -1, 0 })

@@ -306,16 +306,19 @@ public class ModifierTests
 
         var analyst = new Play(ERobotType.Analyst);
         var costs = new List<int>();
+        var estimates = new List<int>();
         for (int round = 0; round < 2; round++)
         {
             analyst.FinishRound();
             analyst.Submit(id => new NextAssignmentCommand(id));
             energy = analyst.CoreLoop.Currency.Energy;
+            estimates.Add(new DeferCardCommand(analyst.Request.RequestId).EstimateEnergyCost(analyst.CoreLoop));
             analyst.Submit(id => new DeferCardCommand(id));
             costs.Add(energy - analyst.CoreLoop.Currency.Energy);
             analyst.Submit(id => new PreviewProgramCommand(id));
         }
         Assert.Equal([1 + Balancing.Instance.AnalysisEnergyDelta, 3], costs);
+        Assert.Equal(costs, estimates);
     }
 
     [Fact]

@@ -234,6 +234,8 @@ public class RunTests
         Assert.Equal(EInvalidReason.Invalid, play.Rejection);
         play.Submit(id => new DiscardCommand(id));
         Assert.Equal(EInvalidReason.Invalid, play.Rejection);
+        play.Submit(id => new MoveCardsCommand(id, coreLoop.Hand.Select(c => c.CardId).ToArray(), [.. coreLoop.Tape.Select(c => c.CardId), coreLoop.Hand[0].CardId]));
+        Assert.Equal(EInvalidReason.Invalid, play.Rejection);
 
         Assert.Equal([typeof(StepRejected)], play.Events.Select(e => e.GetType()));
         Assert.Equal(state, Snapshot());

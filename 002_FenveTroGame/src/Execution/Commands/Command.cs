@@ -88,9 +88,9 @@ public abstract record Command(Guid RequestId, params Type[] RequestTypes)
         List<Result> previewResult = Preview(coreLoop);
         if (previewResult.Count == 0)
             return 0;
-        int newEnergy = 0;
         // Only the last CurrencyResult counts. Energy 10 before and 7 in the last result gives a
-        // cost of 3.
+        // cost of 3; with no CurrencyResult the energy stays and the cost is 0.
+        int newEnergy = coreLoop.Currency.Energy;
         foreach (var result in previewResult)
         {
             if (result is CurrencyResult currencyResult)
@@ -116,8 +116,9 @@ public abstract record Command(Guid RequestId, params Type[] RequestTypes)
         System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
         builder.Append("RequestId = ");
         builder.Append(RequestId.ToString());
-        builder.Append(", RequestTypes = ");
-        builder.Append(RequestTypes);
+        builder.Append(", RequestTypes = [ ");
+        builder.Append(string.Join(", ", RequestTypes.Select(t => t.Name)));
+        builder.Append(" ]");
         return true;
     }
 }
