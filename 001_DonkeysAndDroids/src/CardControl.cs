@@ -329,12 +329,14 @@ public partial class CardControl : Control
             child.QueueFree();
         }
 
+        // Without a ModifierIconScene no icons are shown, as the warning in _Ready says.
+        if (ModifierIconScene is null) return;
+
         foreach (var modifier in modifiers)
         {
             // Modifiers that carry debuff sources get no icon.
             if (modifier.DebuffSources.Count > 0) continue; 
 
-            // This requires ModifierIconScene to be set. _Ready only warns when it is missing.
             var icon = ModifierIconScene.Instantiate<ModifierIcon>();
             icon.Configure(modifier);
             m_ModifiersContainer.AddChild(icon);
@@ -421,9 +423,11 @@ public partial class CardControl : Control
             case (int)NotificationDragEnd:
             {
                 // All drag-related flags are reset, whether the drop succeeded or was cancelled.
+                // OnMouseExited skipped the draw order while dragging, so it is restored here.
                 m_Dragging = false;
                 m_Hover = false;
                 m_DropBefore = null;
+                ZIndex = 0;
 
                 UpdateState();
                 break;
@@ -441,7 +445,7 @@ public partial class CardControl : Control
 
         // Let the parent CardRow validate first
 
-        var container = GetParent<CardRow>();
+        var container = GetParentOrNull<CardRow>();
         if (container is not null)
         {
             // The parent row can veto a drop before this card changes its own visuals.

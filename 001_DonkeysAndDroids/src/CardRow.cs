@@ -122,10 +122,14 @@ public partial class CardRow : Control
     [Signal]
     public delegate void SelectionChangedEventHandler(CardControl[] selection);
 
+    /// <summary>
+    /// A card that RunCard played keeps its index until it leaves OrderedCards, but has no control
+    /// any more and so counts as not selected.
+    /// </summary>
     public IEnumerable<int> SelectedCardIndices =>
         OrderedCards
-            .Select((c, i) => (control: m_CardToControl[c.CardId], index: i))
-            .Where(pair => pair.control.Selected)
+            .Select((c, i) => (control: m_CardToControl.GetValueOrDefault(c.CardId), index: i))
+            .Where(pair => pair.control is { Selected: true })
             .Select(pair => pair.index);
 
     public List<Card> OrderedCards { get; } = new();
@@ -245,9 +249,8 @@ public partial class CardRow : Control
                 continue;
             }
 
-            // Existing cards are placed directly at their new slot. The following LayoutCards
-            // finds them already there and queues no move for them.
-            control.Position = m_CardPositions[card.CardId];
+            // Existing cards stay where they are; the following LayoutCards moves them to their
+            // new slot, on the tween when there is one.
             control.Configure(card, this);
         }
 
@@ -586,8 +589,8 @@ public partial class CardRow : Control
             return;
         }
 
-        // Applies MaxCards to every drop onto empty row space.
-        if (OccupiedSpace + draggedCards.Sum(c => c.OccupiedSpace) > MaxCards)
+        // As in _CanDropData, MaxCards applies only to cards that come from another row.
+        if (sourceRow != this && OccupiedSpace + draggedCards.Sum(c => c.OccupiedSpace) > MaxCards)
         {
             return;
         }

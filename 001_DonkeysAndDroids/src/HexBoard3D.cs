@@ -89,12 +89,24 @@ public partial class HexBoard3D : Node3D {
     }
 
     public void Configure(Cell cell) {
-        m_CellByHex[cell.Hex] = cell;
+        UpdateCellLookup(cell);
         RebuildCellVisual(cell);
     }
 
-    public void ModifyCell(Cell cell, EModifierId modifier, Tween tween) {
+    /// <summary>
+    /// The highlight and the selection on this hex take the new cell too, so selecting without
+    /// moving the pointer describes the cell as it is now.
+    /// </summary>
+    private void UpdateCellLookup(Cell cell) {
         m_CellByHex[cell.Hex] = cell;
+        if (HighlightedCell?.Hex == cell.Hex)
+            HighlightedCell = cell;
+        if (SelectedCell?.Hex == cell.Hex)
+            SelectedCell = cell;
+    }
+
+    public void ModifyCell(Cell cell, EModifierId modifier, Tween tween) {
+        UpdateCellLookup(cell);
         // The rebuild runs inside the tween so the tile changes when the animation reaches this
         // step, not when ModifyCell is called. The cell lookup is updated right away so highlight
         // and selection already see the new cell.
@@ -111,7 +123,7 @@ public partial class HexBoard3D : Node3D {
     }
 
     public void ModifyPoi(Cell cell, Poi? poi, Tween tween) {
-        m_CellByHex[cell.Hex] = cell;
+        UpdateCellLookup(cell);
         tween.TweenCallback(Callable.From(() => RebuildCellVisual(cell)));
 
         tween.Parallel();
@@ -641,8 +653,8 @@ public partial class HexBoard3D : Node3D {
     private void SpawnCellUpdateVfx(Cell cell, Tween tween) {
         // Two overlays on the same tile: the first grows to twice the width and the second rises
         // by one unit. Both fade to transparent together.
-        MeshInstance3D mesh1 = new MeshInstance3D { Mesh = m_HexMesh, Visible = false };
-        MeshInstance3D mesh2 = new MeshInstance3D { Mesh = m_HexMesh, Visible = false };
+        MeshInstance3D mesh1 = new MeshInstance3D { Mesh = m_HexMesh };
+        MeshInstance3D mesh2 = new MeshInstance3D { Mesh = m_HexMesh };
 
         // Each overlay needs its own material, because the alpha fade runs on the material; a
         // shared material would be faded twice.

@@ -65,7 +65,10 @@ public partial class Improve : Control, IScreen
     {
         m_ShopCards.Disabled = false;
         Deck.Disabled = false;
-        m_BuyButton.Disabled = false;
+        // Buy follows the selection as in OnPatchSelectionChanged: enabled only for an affordable
+        // one.
+        int costSum = m_ShopCards.SelectedCardIndices.Sum(i => m_ShopCards.OrderedCards[i].ShopCost);
+        m_BuyButton.Disabled = (costSum == 0) || (costSum > Main.Instance.CoreLoop.Currency.Energy);
         // Cosmic Rays and Buffer Overflow follow the core loop's allowance rather than being
         // enabled unconditionally.
         m_CosmicRaysButton.Disabled = !Main.Instance.CoreLoop.CanGamble;

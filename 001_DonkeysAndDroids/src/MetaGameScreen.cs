@@ -50,6 +50,7 @@ public partial class MetaGameScreen : Control, IScreen
             Robot button = RobotScene.Instantiate<Robot>();
             button.Pressed += () => OnRobotButtonPressed(capturedRobot);
             button.Name = robot.ToString();
+            button.RobotName = robot.ToString();
             button.Texture = robot switch
             {
                 ERobotType.Vintage => ResourceLoader.Load<Texture2D>("uid://b51acya8abb3p"),
@@ -118,8 +119,9 @@ public partial class MetaGameScreen : Control, IScreen
     {
         m_Seed = m_Random.Next(int.MaxValue);
 
-        // Game seed
+        // Game seed. Setting the text raises no TextChanged, so the start button is updated here.
         m_SeedLineEdit.Text = FenveTro.Game.Utils.SeedString.ToString(m_Seed); ;
+        UpdateStartButtonState();
     }
 
     void OnSeedTextChanged(string newText)

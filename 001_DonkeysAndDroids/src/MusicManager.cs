@@ -163,6 +163,8 @@ public class MusicManager
 		var stream = GetStream(song);
 		EnableLooping(stream);
 		player2.Stream = stream;
+		// The incoming player starts silent, also on its first use, so the new song fades in.
+		player2.VolumeDb = -80.0f;
 		player2.Play();
 		
 		// The outgoing player fades to -80 dB but keeps playing until it next becomes the incoming

@@ -94,6 +94,8 @@ public class Node : GodotObject
 
     public T GetParent<T>() where T : class => (T)(object)m_Parent!;
 
+    public T? GetParentOrNull<T>() where T : class => m_Parent as T;
+
     public SceneTree GetTree() => m_Tree!;
 
     public Viewport GetViewport()

@@ -76,9 +76,11 @@ public partial class ProgramScreen : Control, IScreen
 
 	private void OnHandSelectionChanged(CardControl[] cardControls)
 	{
-		// Rebuilt on every selection change so Discard always sends the currently selected hand
-		// indices, tied to the current request id.
-		m_DiscardCommand = new DiscardCommand(Main.Instance.CurrentRequest.RequestId, m_Hand.SelectedCardIndices.ToArray());
+		// Rebuilt on every selection change while inputs are enabled, so Discard always sends the
+		// currently selected hand indices, tied to the current request id. While they are disabled
+		// the command stays null, and EnableInputs builds it from the selection.
+		if (m_DiscardCommand != null)
+			m_DiscardCommand = new DiscardCommand(Main.Instance.CurrentRequest.RequestId, m_Hand.SelectedCardIndices.ToArray());
 		UpdateLabels();
 	}
 
@@ -106,10 +108,10 @@ public partial class ProgramScreen : Control, IScreen
 
 	public void EnableInputs()
 	{
-		// ??= keeps a discard command already built from the current selection, so re-enabling
-		// inputs does not clear the chosen cards.
+		// ??= keeps a discard command already built from the current selection, and a new one takes
+		// the selection too, so re-enabling inputs does not clear the chosen cards.
 		m_RunProgramCommand ??= new RunProgramCommand(Main.Instance.CurrentRequest.RequestId);
-		m_DiscardCommand ??= new DiscardCommand(Main.Instance.CurrentRequest.RequestId, []);
+		m_DiscardCommand ??= new DiscardCommand(Main.Instance.CurrentRequest.RequestId, m_Hand.SelectedCardIndices.ToArray());
 		m_Sort.Disabled = false;
 	}
 

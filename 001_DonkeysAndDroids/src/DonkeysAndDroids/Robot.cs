@@ -27,6 +27,6 @@ public partial class Robot : Button
             m_TextureRect.Texture = Texture;
 
         if (m_Label != null)
-            m_Label.Text = Name;
+            m_Label.Text = RobotName;
     }
 }

@@ -90,6 +90,10 @@ public class GameTests : IDisposable
             "drag Hand/Card_TurnRight3 Tape", "drag Hand/Card_Move Tape", "drag Hand/Card_TurnRight4 Tape/Card_Move before");
         Assert.Equal(["Card_TurnRight", "Card_TurnRight2", "Card_Interact", "Card_TurnRight3", "Card_TurnRight4", "Card_Move"], player.Cards("Tape"));
         Assert.Equal("TapeLabel: 6 / 6", player.Line("TapeLabel"));
+        // A full tape still takes its own cards in a new order.
+        player.Do("drag Tape/Card_TurnRight4 Tape before");
+        Assert.Equal("Card_TurnRight4", player.Cards("Tape")[0]);
+        player.Do("drag Tape/Card_TurnRight4 Tape/Card_Move before");
 
         player.Do("click Hand/Card_Interact3", "press Discard");
         Assert.Equal("Energy/Label: 47", player.Line("Energy/Label"));
@@ -104,11 +108,25 @@ public class GameTests : IDisposable
         Assert.Equal("Program/Label: Program 2/5", player.Line("Program/Label"));
         Assert.Empty(player.Cards("Tape"));
 
-        player.Do("press Execute", "press Execute");
+        // The cell the robot leaves is described as it is now, though the pointer stayed on it.
+        player.Do("cell 0 -1", "drag Hand/Card_Move Tape", "press Execute", "cell 0 -1");
+        Assert.Equal("cell (1, -2): AvatarTopRightTexture", player.Line("cell (1, -2)"));
+        Assert.DoesNotContain("Vintage", player.Screen);
+
+        player.Do("press Execute");
         Assert.Equal("Execute [button] (tooltip: Execute)", player.Line("Execute"));
         player.Do("press Execute");
         Assert.Equal("Execute [button] (tooltip: Execute last program)", player.Line("Execute"));
         Assert.Contains("FlameBackground", player.Screen);
+
+        // A selection made while the inputs are off arms Discard only once they are on again.
+        var program = global::Main.Instance!.GetNode<DonkeysAndDroids.ProgramScreen>("CoreLoopScreen/Program");
+        program.DisableInputs();
+        player.Do($"click Hand/{player.Cards("Hand")[0]}");
+        Assert.StartsWith("Discard [button, disabled]", player.Line("Discard"));
+        program.EnableInputs();
+        player.Do("show");
+        Assert.StartsWith("Discard [button]", player.Line("Discard"));
     }
 
     [Fact]
