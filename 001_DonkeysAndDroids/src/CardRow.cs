@@ -242,8 +242,8 @@ public partial class CardRow : Control
                 }
                 else
                 {
-                    var mousePos = Size / 2;
-                    control.Position = new Vector2(mousePos.X, 0);
+                    var centre = Size / 2;
+                    control.Position = new Vector2(centre.X, 0);
                 }
                 AddChild(control);
                 continue;

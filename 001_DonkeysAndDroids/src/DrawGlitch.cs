@@ -88,8 +88,8 @@ public partial class DrawGlitch : Control, IScreen
 
 		// The defer cost is estimated against the current core loop state when the screen is
 		// configured, so the label shows the cost at that moment and is not refreshed later.
-		int Energy = new DeferCardCommand(Main.Instance.CurrentRequest.RequestId).EstimateEnergyCost(Main.Instance.CoreLoop);
-		m_DeferButton.Text = $"Defer ({Energy} energy)";
+		int energy = new DeferCardCommand(Main.Instance.CurrentRequest.RequestId).EstimateEnergyCost(Main.Instance.CoreLoop);
+		m_DeferButton.Text = $"Defer ({energy} energy)";
 
 		// Clearing the row first means the sorted deck is laid out from empty, so every card is
 		// added under the given tween rather than diffed against the previous deck.

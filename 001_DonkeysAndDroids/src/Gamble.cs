@@ -40,8 +40,8 @@ public partial class Gamble : Control, DonkeysAndDroids.IScreen
 		{
 			// Cards are sent as their positions in the row's ordered list, so the indices depend
 			// on that ordering matching the offer the core loop holds.
-			int[] SelectedCards = selection.Select(c => m_Patches.OrderedCards.IndexOf(c.Card)).ToArray();
-			m_BuyCardsCommand = new BuyCardsCommand(Main.Instance.CurrentRequest.RequestId, SelectedCards);
+			int[] selectedCards = selection.Select(c => m_Patches.OrderedCards.IndexOf(c.Card)).ToArray();
+			m_BuyCardsCommand = new BuyCardsCommand(Main.Instance.CurrentRequest.RequestId, selectedCards);
 		}
 	}
 
@@ -103,11 +103,11 @@ public partial class Gamble : Control, DonkeysAndDroids.IScreen
 		m_Add.Disabled = m_BuyCardsCommand == null || !m_BuyCardsCommand.IsValid(Main.Instance.CoreLoop, out _);
 	}
 
-	public void Configure(List<Card> hand, Tween tween)
+	public void Configure(List<Card> patches, Tween tween)
 	{
 		// Passing true for the first flag here, unlike the shop update, is what lets the player
 		// select cards from this row.
-		m_Patches.Configure(hand, tween, true, false);
+		m_Patches.Configure(patches, tween, true, false);
 
 		m_StopGamblingCommand = new StopGamblingCommand(Main.Instance.CurrentRequest.RequestId);
 	}

@@ -344,8 +344,8 @@ public partial class HexBoard3D : Node3D {
         }
 
         Vector3 worldHit = rayOrigin + rayDir * t;
-        Hex hated = Hex.FromWorld(new System.Numerics.Vector2(worldHit.X, worldHit.Z));
-        if (!m_CellByHex.TryGetValue(hated, out var cell)) {
+        Hex hoveredHex = Hex.FromWorld(new System.Numerics.Vector2(worldHit.X, worldHit.Z));
+        if (!m_CellByHex.TryGetValue(hoveredHex, out var cell)) {
             HideHighlight();
             return;
         }
@@ -353,14 +353,14 @@ public partial class HexBoard3D : Node3D {
 
         // Returning early when the same hex is still under the pointer avoids resetting the
         // transform every frame.
-        if (HighlightedCell is not null && HighlightedCell.Hex.Equals(hated)) { return; }
+        if (HighlightedCell is not null && HighlightedCell.Hex.Equals(hoveredHex)) { return; }
 
         HighlightedCell = cell;
 
         if (m_HighlightInstance != null) {
             System.Numerics.Vector2 p = cell.Hex.ToWorld();
-            Vector3 highlightTransform = new(p.X, HighlightHeight, p.Y);
-            m_HighlightInstance.Transform = new Transform3D(Basis.Identity, highlightTransform);
+            Vector3 highlightPosition = new(p.X, HighlightHeight, p.Y);
+            m_HighlightInstance.Transform = new Transform3D(Basis.Identity, highlightPosition);
             m_HighlightInstance.Visible = true;
         }
     }
@@ -375,10 +375,10 @@ public partial class HexBoard3D : Node3D {
             CreateSelectedMesh();
 
         System.Numerics.Vector2 p = cell.Hex.ToWorld();
-        Vector3 highlightTransform = new(p.X, SelectedHeight, p.Y);
+        Vector3 selectedPosition = new(p.X, SelectedHeight, p.Y);
         // CreateSelectedMesh guarantees the instance is not null here, but the mesh is only made
         // visible once a cell is selected.
-        m_SelectedInstance.Transform = new Transform3D(Basis.Identity, highlightTransform);
+        m_SelectedInstance.Transform = new Transform3D(Basis.Identity, selectedPosition);
         m_SelectedInstance.Visible = true;
         Tooltip.Instance?.Describe(cell);
     }
@@ -617,14 +617,14 @@ public partial class HexBoard3D : Node3D {
     }
 
     private Texture2D GetAvatarTexture(EDirection worldDirection) {
-        int up = (int)worldDirection;
+        int worldIndex = (int)worldDirection;
         // Turns a world direction into the direction seen on screen after the board is rotated by
         // m_CameraRotationIndex sixth-turns. World direction 1 at rotation 2 gives PosMod(-1, 6) =
         // 5, so the value stays in 0..5 and the default arm is never reached for in-range
         // directions.
-        int down = Mathf.PosMod(up - m_CameraRotationIndex, 6);
+        int screenIndex = Mathf.PosMod(worldIndex - m_CameraRotationIndex, 6);
 
-        return (EDirection)down switch {
+        return (EDirection)screenIndex switch {
             EDirection.Right => AvatarRightTexture!,
             EDirection.TopRight => AvatarTopRightTexture!,
             EDirection.TopLeft => AvatarTopLeftTexture!,
@@ -636,10 +636,10 @@ public partial class HexBoard3D : Node3D {
     }
 
     private Texture2D GetDonkeyTexture(EDirection worldDirection) {
-        int up = (int)worldDirection;
-        int down = Mathf.PosMod(up - m_CameraRotationIndex, 6);
+        int worldIndex = (int)worldDirection;
+        int screenIndex = Mathf.PosMod(worldIndex - m_CameraRotationIndex, 6);
 
-        return (EDirection)down switch {
+        return (EDirection)screenIndex switch {
             EDirection.Right => DonkeyRightTexture!,
             EDirection.TopRight => DonkeyTopRightTexture!,
             EDirection.TopLeft => DonkeyTopLeftTexture!,

@@ -19,7 +19,7 @@ public class MusicManager
 	/// True when m_Player1 holds the audible song. The first call fades in m_Player1 and flips this
 	/// to true.
 	/// </summary>
-	private bool m_CurrentPlayer;
+	private bool m_Player1Current;
 	private AudioStreamPlayer m_Player1;
 	private AudioStreamPlayer m_Player2;
 	/// <summary>
@@ -55,10 +55,10 @@ public class MusicManager
 		tween.SetParallel();
 		
 		m_Song = song;
-		if (m_CurrentPlayer) CrossFade(m_Player1, m_Player2, song, tween);
+		if (m_Player1Current) CrossFade(m_Player1, m_Player2, song, tween);
 		else CrossFade(m_Player2, m_Player1, song, tween);
 
-		m_CurrentPlayer = !m_CurrentPlayer;
+		m_Player1Current = !m_Player1Current;
 	}
 
 	private static void EnableLooping(AudioStream stream)

@@ -259,8 +259,8 @@ public partial class Tooltip : Control
     private void AppendCard(Card card)
     {
         var cardRarityColor = GetRarityColor(card.Rarity);
-        var cardRarityHex = WrapColor(card.Rarity.ToString(), cardRarityColor);
-        var subtitle = $"\n{cardRarityHex} {card.CardType}";
+        var cardRarityText = WrapColor(card.Rarity.ToString(), cardRarityColor);
+        var subtitle = $"\n{cardRarityText} {card.CardType}";
 
         AppendTitle(card.Name, subtitle);
 

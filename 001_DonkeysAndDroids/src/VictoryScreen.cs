@@ -79,8 +79,8 @@ public partial class VictoryScreen : Control, IScreen
         }
         else
         {
-            var dungeon = Main.Instance.CurrentRequest;
-            Main.Instance.Execute(new FenveTro.Game.Execution.Commands.NextAssignmentCommand(dungeon.RequestId));
+            var request = Main.Instance.CurrentRequest;
+            Main.Instance.Execute(new FenveTro.Game.Execution.Commands.NextAssignmentCommand(request.RequestId));
         }
     }
 
@@ -138,9 +138,9 @@ public partial class VictoryScreen : Control, IScreen
     private void BuildStats(GCL coreLoop)
     {
         // Only cells holding a Shed count; a board with no sheds sums to 0 and reads as a victory.
-        var goodSheds = coreLoop.Board.Cells.Select(c => c.Poi as Shed).Where(s => s != null).ToArray();
+        var sheds = coreLoop.Board.Cells.Select(c => c.Poi as Shed).Where(s => s != null).ToArray();
         // Victory means every shed has nothing remaining.
-        m_Victory = goodSheds.Sum(s => s.Remaining) == 0;
+        m_Victory = sheds.Sum(s => s.Remaining) == 0;
         ContinueButton.Text = m_Victory ? "New assignment" : "Continue";
 
         m_Builder.Clear();
@@ -155,7 +155,7 @@ public partial class VictoryScreen : Control, IScreen
         AppendKeyValue("Instructions remaining", coreLoop.PatchDeck.Count.ToString());
 
         AppendSectionHeader("Stats");
-        int remainingPackages = goodSheds.Sum(s => s.Remaining);
+        int remainingPackages = sheds.Sum(s => s.Remaining);
         string remainingPackagesColor = remainingPackages == 0 ? ColorGood : ColorBad;
         AppendKeyValue("Deliveries pending", WrapColor(remainingPackages.ToString(), remainingPackagesColor));
 
@@ -176,9 +176,9 @@ public partial class VictoryScreen : Control, IScreen
         string energyWastedColor = coreLoop.EnergyWasted == 0 ? ColorGood : ColorBad;
         AppendKeyValue("Energy wasted", WrapColor(coreLoop.EnergyWasted.ToString(), energyWastedColor));
 
-        string denotationCapColor = coreLoop.Overspill > 0 ? WrapColor(coreLoop.Overspill.ToString(), ColorBad)
+        string overspill = coreLoop.Overspill > 0 ? WrapColor(coreLoop.Overspill.ToString(), ColorBad)
             : WrapColor(coreLoop.Overspill.ToString(), ColorGood);
-        AppendKeyValue("Overspill", denotationCapColor);
+        AppendKeyValue("Overspill", overspill);
 
         AppendSectionHeader("Assignment");
         AppendKeyValue("Total delivery", coreLoop.Currency.Delivery.ToString());

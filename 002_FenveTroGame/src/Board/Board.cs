@@ -393,13 +393,13 @@ namespace FenveTro.Game.Board
         {
             int placements = (int)(cells.Count * intensity);
             // Each candidate keeps its index, so the shuffled candidates still point into cells.
-            var keep = cells.Select((c, i) => (c, i)).Where(c => c.c.Poi == null && filter(c.c.Type)).ToArray();
-            random.Shuffle(keep.AsSpan());
+            var candidates = cells.Select((c, i) => (c, i)).Where(c => c.c.Poi == null && filter(c.c.Type)).ToArray();
+            random.Shuffle(candidates.AsSpan());
 
             int placed = 0;
-            for (int k = 0; k < keep.Length && placed < placements; k++)
+            for (int k = 0; k < candidates.Length && placed < placements; k++)
             {
-                int index = keep[k].i;
+                int index = candidates[k].i;
                 Cell cell = cells[index];
                 if (cell.Poi != null || !filter(cell.Type))
                     continue;

@@ -34,8 +34,8 @@ namespace FenveTro.Game.Intents
             foreach (var card in coreLoop.Discard)
                 yield return (card, ECardLocation.Discard);
 
-            foreach (var card in coreLoop.Board.Cells)
-                yield return (card, ECardLocation.Board);
+            foreach (var cell in coreLoop.Board.Cells)
+                yield return (cell, ECardLocation.Board);
         }
 
         internal static IEnumerable<(Entity entity, Modifier modifier, ECardLocation location)>
