@@ -22,7 +22,7 @@ public class ImmunizeCard(Card source, Card target, EModifierId modifierId, EMod
             if (Card.Modifiers.OfType<GlobalImmunityModifier>().FirstOrDefault() is { } existingModifier) {
                 // Skips a duplicate entry for the same source and modifier, so repeated runs do
                 // not stack.
-                if (!existingModifier.Modifiers.Any(m => m.Item2 == ModifierId && m.Item1 == source)) existingModifier.Modifiers.Add((source, ModifierId));
+                if (!existingModifier.Modifiers.Any(m => m.Id == ModifierId && m.Source == source)) existingModifier.Modifiers.Add((source, ModifierId));
             } else {
                 var modifier = new GlobalImmunityModifier(Duration);
                 modifier.Modifiers.Add((source, ModifierId));
@@ -37,7 +37,7 @@ public class ImmunizeCard(Card source, Card target, EModifierId modifierId, EMod
                 // Removes only the last entry with this ModifierId from each immunity modifier,
                 // whatever its source.
                 for (var i = immunityModifier.Modifiers.Count - 1; i >= 0; i--) {
-                    if (immunityModifier.Modifiers[i].Item2 != ModifierId) continue;
+                    if (immunityModifier.Modifiers[i].Id != ModifierId) continue;
                     
                     immunityModifier.Modifiers.RemoveAt(i);
                     break;
