@@ -622,7 +622,7 @@ public partial class HexBoard3D : Node3D {
         // m_CameraRotationIndex sixth-turns. World direction 1 at rotation 2 gives PosMod(-1, 6) =
         // 5, so the value stays in 0..5 and the default arm is never reached for in-range
         // directions.
-        int screenIndex = Mathf.PosMod(worldIndex - m_CameraRotationIndex, 6);
+        int screenIndex = Mathf.PosMod(worldIndex - m_CameraRotationIndex, (int)EDirection.Max);
 
         return (EDirection)screenIndex switch {
             EDirection.Right => AvatarRightTexture!,
@@ -637,7 +637,7 @@ public partial class HexBoard3D : Node3D {
 
     private Texture2D GetDonkeyTexture(EDirection worldDirection) {
         int worldIndex = (int)worldDirection;
-        int screenIndex = Mathf.PosMod(worldIndex - m_CameraRotationIndex, 6);
+        int screenIndex = Mathf.PosMod(worldIndex - m_CameraRotationIndex, (int)EDirection.Max);
 
         return (EDirection)screenIndex switch {
             EDirection.Right => DonkeyRightTexture!,

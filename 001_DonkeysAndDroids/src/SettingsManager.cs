@@ -49,9 +49,9 @@ public partial class SettingsManager : Node
         {
             // A key missing from a file that did load falls back to the given value. The cast
             // needs the stored value to be a float.
-            MasterVolumeDb = (float)configFile.GetValue(c_SectionAudio, "master_db", 0f);
+            MasterVolumeDb = (float)configFile.GetValue(c_SectionAudio, "master_db", c_DefaultMasterVolume);
             MusicVolumeDb = (float)configFile.GetValue(c_SectionAudio, "music_db", c_DefaultMusicVolume);
-            SfxVolumeDb = (float)configFile.GetValue(c_SectionAudio, "sfx_db", 0f);
+            SfxVolumeDb = (float)configFile.GetValue(c_SectionAudio, "sfx_db", c_DefaultSfxVolume);
             GameSpeed = (float)configFile.GetValue(c_SectionGame, "speed", c_DefaultGameSpeed);
         }
         else

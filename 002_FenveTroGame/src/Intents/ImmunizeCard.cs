@@ -56,7 +56,7 @@ public class ImmunizeCard(Card source, Card target, EModifierId modifierId, EMod
     }
 
     public override bool IsValid(CoreLoop coreLoop) =>
-        base.IsValid(coreLoop) && ModifierId is >= EModifierId.Corrupt - 1 and <= EModifierId.Persistent;
+        base.IsValid(coreLoop) && ModifierId is >= EModifierId._Invalid and <= EModifierId.Persistent;
 
     public override string ToString() => $"Immunize {Card.Name} from {source.Name} against {ModifierId}, {Duration}, {nameof(DebuffState)}={DebuffState}, {nameof(CanCorrupt)}={CanCorrupt}, {base.ToString()}";
 }

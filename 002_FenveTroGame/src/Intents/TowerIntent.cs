@@ -46,7 +46,7 @@ namespace FenveTro.Game.Intents
                                       Cell.Hex));
 
             // Update unreliable modifiers on neighbouring cells.
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < (int)EDirection.Max; i++)
             {
                 var neighbourHex = Cell.Hex.GetNeighbour((EDirection)i);
                 var neighbourCellIndex = board.FindCellIndex(neighbourHex);

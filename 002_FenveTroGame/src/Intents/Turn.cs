@@ -22,9 +22,9 @@ namespace FenveTro.Game.Intents
 
             // C# % keeps the dividend's sign, so negative deltas need the correction: direction 1
             // with Delta -3 gives -2, and adding 6 gives 4.
-            int newDirection = (((int)current.Direction) + Delta) % 6;
+            int newDirection = (((int)current.Direction) + Delta) % (int)EDirection.Max;
             if (newDirection < 0)
-                newDirection += 6;
+                newDirection += (int)EDirection.Max;
             
             current.Direction = (EDirection)newDirection;
 

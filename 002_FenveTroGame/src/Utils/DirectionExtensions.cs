@@ -50,9 +50,9 @@ public static class DirectionExtensions
         // The C# remainder keeps the sign of the dividend, so a negative delta can leave n in
         // -5..-1. For example, direction 1 with delta -3 gives -2, which becomes 4 after the
         // correction below.
-        n %= 6;
+        n %= (int)EDirection.Max;
         // Without this correction, a negative delta would cast to an undefined enum value.
-        if (n < 0) n += 6;
+        if (n < 0) n += (int)EDirection.Max;
         return (EDirection)n;
     }
 }
