@@ -23,7 +23,7 @@ public partial class Background : Control
         // Box extents are half-sizes, so with the emitter centred, an 800x600 control gets extents
         // 400x300 and the dust covers all of it.
         m_Particles.Position = Size / 2f;
-        ((ParticleProcessMaterial)m_Particles.ProcessMaterial).EmissionBoxExtents = new Vector3(Size.X / 2f, Size.Y / 2f, 1f);
+        m_ParticlesProcess.EmissionBoxExtents = new Vector3(Size.X / 2f, Size.Y / 2f, 1f);
 
         Refresh();
     }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Godot;
-using GCol = Godot.Collections;
 using FenveTro.Game;
 using FenveTro.Game.Cards;
 using FenveTro.Game.Modifiers;

@@ -56,7 +56,7 @@ public partial class CurrencyBar : Control
 		m_HandLabel.Modulate = s_BaseColor;
 	}
 
-	public void Configure(CoreLoop coreLoop, int programCount, Currency currency, Godot.Tween tween = null)
+	public void Configure(CoreLoop coreLoop, int programCount, Currency currency, Tween tween = null)
 	{
 		// The first call only records the baseline and writes texts, with no animation or sound,
 		// since there is no earlier value to compare.

@@ -129,7 +129,7 @@ public partial class HexBoard3D : Node3D {
         tween.Parallel();
 
 
-        if ((poi is not null)) {
+        if (poi is not null) {
             tween.Parallel().TweenCallback(Callable.From(() => { Main.Instance.Music.Play(poi); }));
             // A donkey is given a fixed two-second pause; other points of interest wait one
             // animation length.

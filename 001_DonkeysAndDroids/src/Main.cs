@@ -225,7 +225,7 @@ public partial class Main : CanvasLayer
 
 	public void Execute(Command command)
 	{
-		if (command == null!)
+		if (command == null)
 			return;
 
 		GD.Print($"Execute {command}");

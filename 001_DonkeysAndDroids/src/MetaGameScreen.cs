@@ -23,7 +23,7 @@ public partial class MetaGameScreen : Control, IScreen
 
     LineEdit m_SeedLineEdit;
 
-    public string StringSeed => FenveTro.Game.Utils.SeedString.ToString(m_Seed);
+    public string StringSeed => SeedString.ToString(m_Seed);
     int m_Seed;
     #endregion
 
@@ -120,7 +120,7 @@ public partial class MetaGameScreen : Control, IScreen
         m_Seed = m_Random.Next(int.MaxValue);
 
         // Game seed. Setting the text raises no TextChanged, so the start button is updated here.
-        m_SeedLineEdit.Text = FenveTro.Game.Utils.SeedString.ToString(m_Seed); ;
+        m_SeedLineEdit.Text = SeedString.ToString(m_Seed);
         UpdateStartButtonState();
     }
 
@@ -128,7 +128,7 @@ public partial class MetaGameScreen : Control, IScreen
     {
 
         // Parse the seed, fallback to 0 (default) if invalid
-        if (!FenveTro.Game.Utils.SeedString.TryParse(newText, out m_Seed))
+        if (!SeedString.TryParse(newText, out m_Seed))
             m_Seed = 0;
 
         UpdateStartButtonState();

@@ -3,7 +3,7 @@ using System.Linq;
 using DonkeysAndDroids;
 using FenveTro.Game.Data;
 using FenveTro.Game.Pois;
-using GCL = FenveTro.Game.GameState.CoreLoop;
+using FenveTro.Game.GameState;
 using Godot;
 
 public partial class VictoryScreen : Control, IScreen
@@ -102,7 +102,7 @@ public partial class VictoryScreen : Control, IScreen
     {
     }
 
-    public void Configure(GCL coreLoop, Tween tween)
+    public void Configure(CoreLoop coreLoop, Tween tween)
     {
         // With no label or tween nothing is built and inputs stay as they were.
         if (StatsLabel is null || tween is null)
@@ -135,7 +135,7 @@ public partial class VictoryScreen : Control, IScreen
 
     private readonly System.Text.StringBuilder m_Builder = new();
 
-    private void BuildStats(GCL coreLoop)
+    private void BuildStats(CoreLoop coreLoop)
     {
         // Only cells holding a Shed count; a board with no sheds sums to 0 and reads as a victory.
         var sheds = coreLoop.Board.Cells.Select(c => c.Poi as Shed).Where(s => s != null).ToArray();
@@ -190,7 +190,7 @@ public partial class VictoryScreen : Control, IScreen
         StatsLabel.ScrollToLine(0);
     }
 
-    private string GetAssignmentSubtitle(GCL coreLoop)
+    private string GetAssignmentSubtitle(CoreLoop coreLoop)
     {
         if (m_Victory)
             return WrapColor("Victory! All goods delivered", ColorGood);

@@ -59,18 +59,18 @@ public partial class ProgramScreen : Control, IScreen
 		// Sends the full new order of both rows, not a delta, so hand and tape are restated
 		// together.
 		UpdateLabels();
-		(Main.Instance as Main).Execute(new MoveCardsCommand(Main.Instance.CurrentRequest.RequestId, m_Hand.OrderedCards.Select(c => c.CardId).ToArray(), m_Tape.OrderedCards.Select(c => c.CardId).ToArray()));
+		Main.Instance.Execute(new MoveCardsCommand(Main.Instance.CurrentRequest.RequestId, m_Hand.OrderedCards.Select(c => c.CardId).ToArray(), m_Tape.OrderedCards.Select(c => c.CardId).ToArray()));
 	}
 	
 	private void UpdateLabels()
 	{
 		// Shows used against allowed space, for example "3 / 5" for three cards on a tape of
 		// length five.
-		m_TapeLabel.Text = $"{m_Tape.OccupiedSpace} / {(Main.Instance as Main).CoreLoop.Currency.TapeLength}";
-		m_HandLabel.Text = $"{m_Hand.OccupiedSpace} / {(Main.Instance as Main).CoreLoop.Currency.HandSize}";
+		m_TapeLabel.Text = $"{m_Tape.OccupiedSpace} / {Main.Instance.CoreLoop.Currency.TapeLength}";
+		m_HandLabel.Text = $"{m_Hand.OccupiedSpace} / {Main.Instance.CoreLoop.Currency.HandSize}";
 		
 		// The Discard button text shows the count of the patch deck.
-		m_Discard.Text = (Main.Instance as Main).CoreLoop.PatchDeck.Count.ToString();
+		m_Discard.Text = Main.Instance.CoreLoop.PatchDeck.Count.ToString();
 		m_Discard.TooltipText = $"Discard {m_Hand.SelectedCardIndices.Count()} instructions. Costs {Balancing.Instance.DiscardEnergyCost} each.";
 	}
 
@@ -86,12 +86,12 @@ public partial class ProgramScreen : Control, IScreen
 
 	private void OnExecutePressed()
 	{
-		(Main.Instance as Main).Execute(m_RunProgramCommand);
+		Main.Instance.Execute(m_RunProgramCommand);
 	}
 
 	private void OnDiscardPressed()
 	{
-		(Main.Instance as Main).Execute(m_DiscardCommand);
+		Main.Instance.Execute(m_DiscardCommand);
 	}
 
 	private void OnSortPressed()
@@ -200,7 +200,7 @@ public partial class ProgramScreen : Control, IScreen
 		m_Tape.Configure(coreLoop.Tape, tween);
 		m_Tape.MaxCards = coreLoop.Currency.TapeLength;
 		m_Hand.Configure(coreLoop.Hand, tween);
-		m_Hand.MaxCards = (Main.Instance as Main).CoreLoop.Currency.HandSize;
+		m_Hand.MaxCards = Main.Instance.CoreLoop.Currency.HandSize;
 		// Fresh commands take the current request id. The discard command starts with an empty
 		// selection.
 		m_RunProgramCommand = new RunProgramCommand(Main.Instance.CurrentRequest.RequestId);
