@@ -8,12 +8,10 @@ using FenveTro.Game.Modifiers;
 
 namespace FenveTro.Game.Cards.Glitches;
 
-public record Drought : GlitchCard, IEquatable<Drought>
+public record Drought : GlitchCard
 {
 	public Drought()
 		: base(ECard.Drought) { }
-
-	protected override Type EqualityContract => typeof(Drought);
 
 	public override void CreateIntents(Cell avatarCell, CoreLoop coreLoop, Guid requestId, List<Intent> intents, List<Result> results)
 	{

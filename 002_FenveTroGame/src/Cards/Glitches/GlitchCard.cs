@@ -9,12 +9,10 @@ namespace FenveTro.Game.Cards.Glitches;
 /// <summary>
 /// Glitches are always Common and pass zero for both costs to Card.
 /// </summary>
-public record GlitchCard : Card, IEquatable<GlitchCard>
+public record GlitchCard : Card
 {
 	public GlitchCard(ECard Id)
 		:base(Id, ECardType.Glitch, ERarity.Common, 0, 0) { }
-
-	protected override Type EqualityContract => typeof(GlitchCard);
 
 	/// <summary>
 	/// Only passes through to Card; each glitch overrides this with its own effect.

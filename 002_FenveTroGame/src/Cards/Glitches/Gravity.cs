@@ -8,12 +8,10 @@ using FenveTro.Game.Modifiers;
 
 namespace FenveTro.Game.Cards.Glitches;
 
-public record Gravity : GlitchCard, IEquatable<Gravity>
+public record Gravity : GlitchCard
 {
 	public Gravity()
 		: base(ECard.Gravity) { }
-
-	protected override Type EqualityContract => typeof(Gravity);
 
 	public override void CreateIntents(Cell avatarCell, CoreLoop coreLoop, Guid requestId, List<Intent> intents, List<Result> results)
 	{

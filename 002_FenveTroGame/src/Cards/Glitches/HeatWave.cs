@@ -8,12 +8,10 @@ using FenveTro.Game.Modifiers;
 
 namespace FenveTro.Game.Cards.Glitches;
 
-public record HeatWave : GlitchCard, IEquatable<HeatWave>
+public record HeatWave : GlitchCard
 {
 	public HeatWave()
 		: base(ECard.HeatWave) { }
-
-	protected override Type EqualityContract => typeof(HeatWave);
 
 	public override void CreateIntents(Cell avatarCell, CoreLoop coreLoop, Guid requestId, List<Intent> intents, List<Result> results)
 	{

@@ -3,10 +3,8 @@ namespace FenveTro.Game.Cards.Glitches;
 /// <summary>
 /// Adds the Unreliable modifier through the temporary instruction-modifying base.
 /// </summary>
-public record LightningStorm : ModifyInstructionsTemporarily, IEquatable<LightningStorm>
+public record LightningStorm : ModifyInstructionsTemporarily
 {
 	public LightningStorm()
 		: base(EModifierId.Unreliable, ECard.LightningStorm) { }
-
-	protected override Type EqualityContract => typeof(LightningStorm);
 }

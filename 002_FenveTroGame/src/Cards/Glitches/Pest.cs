@@ -8,12 +8,10 @@ using FenveTro.Game.Modifiers;
 
 namespace FenveTro.Game.Cards.Glitches;
 
-public record Pest : GlitchCard, IEquatable<Pest>
+public record Pest : GlitchCard
 {
 	public Pest()
 		: base(ECard.Pest) { }
-
-	protected override Type EqualityContract => typeof(Pest);
 
 	public override void CreateIntents(Cell avatarCell, CoreLoop coreLoop, Guid requestId, List<Intent> intents, List<Result> results)
 	{

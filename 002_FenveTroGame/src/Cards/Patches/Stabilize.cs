@@ -8,7 +8,7 @@ using FenveTro.Game.Pois;
 
 namespace FenveTro.Game.Cards.Patches;
 
-public record Stabilize : PatchCard, IEquatable<Stabilize>
+public record Stabilize : PatchCard
 {
 	public Stabilize()
 		: base(ECard.Stabilize, Balancing.Instance.StabilizeCost, Balancing.Instance.CardPlayEnergyCost, ERarity.Legendary) { }
@@ -37,6 +37,5 @@ public record Stabilize : PatchCard, IEquatable<Stabilize>
 		intents.Add(new ImmunizeCard(this, executingCard, EModifierId._Invalid, EModifierDuration.ShortTerm, canCorrupt: true));
 	}
 
-	protected override Type EqualityContract => typeof(Stabilize);
 	public override string ToolTip => $"Temporarily nullifies all modifiers of the next card.";
 }

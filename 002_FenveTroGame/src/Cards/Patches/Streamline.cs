@@ -7,10 +7,8 @@ namespace FenveTro.Game.Cards.Patches;
 /// <summary>
 /// Gives the Efficient modifier through ModifyCardBase; both costs come from Balancing.
 /// </summary>
-public record Streamline : ModifyCardBase, IEquatable<Streamline>
+public record Streamline : ModifyCardBase
 {
 	public Streamline()
 		: base(ECard.Streamline, Balancing.Instance.StreamlineCost, Balancing.Instance.CardPlayEnergyCost, ERarity.Magic, EModifierId.Efficient) { }
-
-	protected override Type EqualityContract => typeof(Streamline);
 }

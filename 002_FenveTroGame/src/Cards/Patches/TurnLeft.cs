@@ -8,7 +8,7 @@ using FenveTro.Game.Pois;
 
 namespace FenveTro.Game.Cards.Patches;
 
-public record TurnLeft : PatchCard, IEquatable<TurnLeft>
+public record TurnLeft : PatchCard
 {
 	public TurnLeft()
 		: base(ECard.TurnLeft, Balancing.Instance.TurnLeftCost, Balancing.Instance.CardPlayEnergyCost, ERarity.Common) { }
@@ -20,6 +20,5 @@ public record TurnLeft : PatchCard, IEquatable<TurnLeft>
 		intents.Add(new Turn(avatarCell, 1));
 	}
 
-	protected override Type EqualityContract => typeof(TurnLeft);
 	public override string ToolTip => $"Change the orientation by 60 degrees counter-clockwise";
 }

@@ -8,7 +8,7 @@ using FenveTro.Game.Pois;
 
 namespace FenveTro.Game.Cards.Patches;
 
-public record TurnRight : PatchCard, IEquatable<TurnRight>
+public record TurnRight : PatchCard
 {
 	public TurnRight()
 		: base(ECard.TurnRight, Balancing.Instance.TurnRightCost, Balancing.Instance.CardPlayEnergyCost, ERarity.Common) { }
@@ -20,6 +20,5 @@ public record TurnRight : PatchCard, IEquatable<TurnRight>
 		intents.Add(new Turn(avatarCell, -1));
 	}
 
-	protected override Type EqualityContract => typeof(TurnRight);
 	public override string ToolTip => $"Change the orientation by 60 degrees clockwise";
 }
