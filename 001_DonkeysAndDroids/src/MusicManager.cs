@@ -65,14 +65,14 @@ public class MusicManager
 	{
 		switch (stream)
 		{
-			// The patterns only test the type. Other stream types keep their own loop setting.
-			case AudioStreamOggVorbis { Loop: var _ } ogg:
+			// Other stream types keep their own loop setting.
+			case AudioStreamOggVorbis ogg:
 				ogg.Loop = true;
 				break;
-			case AudioStreamMP3 { Loop: var _ } mp3:
+			case AudioStreamMP3 mp3:
 				mp3.Loop = true;
 				break;
-			case AudioStreamWav { LoopMode: var _ } wav:
+			case AudioStreamWav wav:
 				wav.LoopMode = AudioStreamWav.LoopModeEnum.Forward;
 				break;
 		}
