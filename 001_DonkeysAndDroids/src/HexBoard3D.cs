@@ -573,8 +573,7 @@ public partial class HexBoard3D : Node3D {
         if (tex == null)
             return;
 
-        Vector2 size = tex.GetSize();
-        Vector2 texSize = new(size.X, size.Y);
+        Vector2 texSize = tex.GetSize();
 
         // A pivot of (0.5, 1) on a 64x128 texture gives a centred offset of (0, 0.5) and a pixel
         // offset of (0, 64), which lifts the sprite so its bottom edge sits at the node position.

@@ -46,9 +46,8 @@ public partial class MetaGameScreen : Control, IScreen
         //- Create robot buttons dynamically
         foreach (ERobotType robot in Enum.GetValues<ERobotType>())
         {
-            ERobotType capturedRobot = robot;
             Robot button = RobotScene.Instantiate<Robot>();
-            button.Pressed += () => OnRobotButtonPressed(capturedRobot);
+            button.Pressed += () => OnRobotButtonPressed(robot);
             button.Name = robot.ToString();
             button.RobotName = robot.ToString();
             button.Texture = robot switch

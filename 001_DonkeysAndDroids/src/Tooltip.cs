@@ -146,7 +146,7 @@ public partial class Tooltip : Control
 
     public static string GetCellDescription(ECellType cellType)
     {
-        var result = cellType switch
+        return cellType switch
         {
             ECellType.Grass => "Plain and simple terrain, suitable for most tasks.",
             ECellType.Dry =>
@@ -158,13 +158,11 @@ public partial class Tooltip : Control
             ECellType.Rocky => "When entering, programs have a high risk of race conditions.",
             _ => throw new ArgumentOutOfRangeException(nameof(cellType), cellType, null)
         };
-
-        return result;
     }
 
     private string GetCellColor(ECellType type)
     {
-        var result = type switch
+        return type switch
         {
             ECellType.Grass => "#9ccc65",
             ECellType.Dry => ColorModifier,
@@ -174,7 +172,6 @@ public partial class Tooltip : Control
             ECellType.Rocky => "#b39ddb",
             _ => ColorText
         };
-        return result;
     }
 
     private void AppendPoi(Poi poi)
@@ -293,7 +290,7 @@ public partial class Tooltip : Control
 
     private string GetRarityColor(ERarity rarity)
     {
-        string color = rarity switch
+        return rarity switch
         {
             ERarity.Common => "#FFFFFF",
             ERarity.Uncommon => "#4CFF4C",
@@ -302,8 +299,6 @@ public partial class Tooltip : Control
             ERarity.Legendary => "#FF8033",
             _ => ColorText
         };
-
-        return color;
     }
 
     private void AppendModifiers(string entityName, Entity entity)

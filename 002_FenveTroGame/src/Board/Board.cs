@@ -320,9 +320,7 @@ namespace FenveTro.Game.Board
             if (!AllPoisReachable(cells))
                 throw new InvalidOperationException();
 
-            Board board = new Board(ImmutableCollectionsMarshal.AsImmutableArray(cells.ToArray()), deliveryTargetAmount);
-
-            return board;
+            return new Board(ImmutableCollectionsMarshal.AsImmutableArray(cells.ToArray()), deliveryTargetAmount);
         }
 
         /// <summary>

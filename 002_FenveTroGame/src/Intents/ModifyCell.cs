@@ -16,15 +16,13 @@ public class ModifyCell(Cell cell, EModifierId modifierId, EModifierDuration dur
     public Cell Cell { get; set; } = cell;
 
     public override void Run(Guid requestId, CoreLoop coreLoop, List<Intent> newIntents, List<Result> results) {
-        var cell = Cell;
-
         Modifier modifier = ModifierId switch {
             EModifierId.Rain => new RainModifier(Duration),
             EModifierId.Drought => new DroughtModifier(Duration),
             _ => throw new ArgumentOutOfRangeException()
         };
         
-        cell.AddModifier(modifier, newIntents);
+        Cell.AddModifier(modifier, newIntents);
         
         // A copy of the board is taken after the modifier is added, so the result shows the new
         // state.

@@ -68,7 +68,7 @@ public abstract record Modifier (EModifierKind Kind, EModifierId Id, EModifierDu
         var decorator = DebuffSources.Count > 0 ? ", debuffed" : "";
         // Kind is left out. For example, with one debuff source this gives "<Id, Duration,
         // debuffed>", and with none it gives "<Id, Duration>".
-        return $"<{$"{Id}, {Duration}"}{decorator}>";
+        return $"<{Id}, {Duration}{decorator}>";
     }
 
     #endregion

@@ -39,7 +39,7 @@ public abstract record Robot(ERobotType Type, ImmutableArray<ECard> Deck, int Pr
    /// </summary>
    protected static Currency CreateCurrency(MatchParameters parameters)
    {
-      var currency = new Currency(
+      return new Currency(
          Energy: (
             parameters.Difficulty switch
             {
@@ -71,7 +71,5 @@ public abstract record Robot(ERobotType Type, ImmutableArray<ECard> Deck, int Pr
             _ => Balancing.Instance.HardHandSize,
          })
       );
-      
-      return currency;
    }
 }

@@ -15,9 +15,7 @@ public record Drought : GlitchCard
 
 	public override void CreateIntents(Cell avatarCell, CoreLoop coreLoop, Guid requestId, List<Intent> intents, List<Result> results)
 	{
-		var allCells = coreLoop.Board.Cells;
-
-		foreach (var cell in allCells)
+		foreach (var cell in coreLoop.Board.Cells)
 		{
 			// Fertile cells always get the drought, Grass cells only by chance, and all other cell
 			// types are left alone.
@@ -32,8 +30,7 @@ public record Drought : GlitchCard
 				// One draw per Grass cell, taken in board order, so changing the loop changes
 				// every later random result. NextSingle is in [0, 1), so a probability of 0.25
 				// hits about one cell in four.
-				var random = coreLoop.Random.NextSingle();
-				if (random < Balancing.Instance.DroughtTransformProbability) intents.Add(new ModifyCell(cell, EModifierId.Drought, EModifierDuration.Temporary));
+				if (coreLoop.Random.NextSingle() < Balancing.Instance.DroughtTransformProbability) intents.Add(new ModifyCell(cell, EModifierId.Drought, EModifierDuration.Temporary));
 				continue;
 			}
 		}
